@@ -1,0 +1,35 @@
+using FishNet;
+using FishNet.Object;
+using Game.Enemy;
+using General;
+using UnityEngine;
+
+namespace Game.Weapons.Projectile
+{
+    public class ProjectileCollisionScan : Projectile
+    {
+        protected override void OnTargetCollision(Collision collision, IEnemy enemy)
+        {
+            if (InstanceFinder.IsClientStarted)
+            {
+                if (_enemy.GetNetworkObject().Owner == InstanceFinder.ClientManager.Connection)
+                {
+                    GeneralFunc.Instance.SpawnNumber(transform.position, _damage);
+                }
+            }
+
+            if (InstanceFinder.IsServerStarted)
+            {
+                var netoBeh = enemy as NetworkBehaviour;
+                NetworkObject neto = null;
+                if (netoBeh != null)
+                {
+                    neto = netoBeh.NetworkObject;
+                }
+                DamageData data = new DamageData(_damage, neto);
+
+                enemy.ApplyDamage(data);
+            }
+        }
+    }
+}
