@@ -3,7 +3,6 @@
  * the last played clip. The first instance survives scene loads, and later copies destroy
  * themselves.
  */
-using GameResources.Sounds;
 using MasterServerToolkit.Networking;
 using UnityEngine;
 using YG;

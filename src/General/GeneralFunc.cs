@@ -1,6 +1,5 @@
 using DamageNumbersPro;
 using General.Interface;
-using Player;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

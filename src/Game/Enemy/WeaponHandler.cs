@@ -842,7 +842,7 @@ namespace Game.Enemy
                 {
                     if (_weapon[i].TryGetComponent<WeaponShooting>(out WeaponShooting weaponShooting))
                     {
-                        weaponShooting.AddAmmo(ammoPersent: ammoPersent, needSaveAmmo: true);
+                        weaponShooting.AddAmmo(ammoPersent: ammoPersent, updateUi: true);
                     }
                 }
             }
@@ -903,7 +903,7 @@ namespace Game.Enemy
                     if (weapon.TryGetComponent<WeaponShooting>(out WeaponShooting weaponShooting))
                     {
                         bool needUpdateUi = _currentIndexWeapon.Value == i;
-                        weaponShooting.AddAmmo(ammoPersent: ammoPersent, needSaveAmmo: needUpdateUi);
+                        weaponShooting.AddAmmo(ammoPersent: ammoPersent, updateUi: needUpdateUi);
                     }
                 }
             }

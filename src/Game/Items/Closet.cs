@@ -67,7 +67,7 @@ namespace Game.Items
                 // Adds the full maximum rather than the missing amount; this relies on AddHealth
                 // handling anything above the cap.
                 int amount = maxHealth;
-                enemy.AddHealth(amount);
+                enemy.AddHealth(amount, false);
             }
 
             //Ammo

@@ -204,7 +204,7 @@ namespace Game.Items
                 // _value is a percentage of max health; for example, 25 with a max of 200 heals
                 // 50.
                 int amount = (int)(maxHealth * (_value / 100f));
-                enemy.AddHealth(amount);
+                enemy.AddHealth(amount, false);
                 return true;
             }
             else

@@ -1,4 +1,4 @@
-using Game.General;
+using General;
 
 namespace Game.Loop
 {

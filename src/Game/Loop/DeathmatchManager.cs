@@ -1,6 +1,5 @@
 using FishNet;
 using FishNet.Object;
-using Funly.SkyStudio;
 using UnityEngine;
 
 namespace Game.Loop

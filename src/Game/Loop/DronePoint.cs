@@ -1,23 +1,7 @@
 using System;
-using DG.Tweening;
-using DG.Tweening.Core.Easing;
-using Environment;
-using FishNet;
-using FishNet.CodeGenerating;
-using FishNet.Connection;
-using FishNet.Object;
-using FishNet.Object.Synchronizing;
-using FishNet.Serializing.Generated;
-using FishNet.Utility.Extension;
-using Funly.SkyStudio;
 using General;
 using General.Interface;
-using General.Map;
-using General.Player;
-using Inventory.Scripts_Drag.Inventory;
-using TriInspector;
 using UnityEngine;
-using DirectionType = General.DirectionType;
 using Random = UnityEngine.Random;
 
 namespace Game.Loop

@@ -1,30 +1,14 @@
-using Game.Multiple;
 using System;
-using Game.General.Sounds;
-using Game.Mode.Deathmatch;
-using Game.Mode.KingOfTheHill;
-using Game.Mode.MultiCapture;
 using General.Interface;
-using General.Interface.Final;
-using General.Interface.MainMenu.Multiple;
 using UnityEngine;
-using Game.Err;
-using General.Achievements;
-using General.Combat.Statistics;
-using General.Communication;
-using General.Customization;
 using FishNet.Object;
 using FishNet.Object.Synchronizing;
 using FishNet.Connection;
-using General.Localization;
-using General.Music;
-using General.Quests;
 using JetBrains.Annotations;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
-using General.Combat.Initializers;
 using Game.Loop;
-using Game.General;
+using General;
 
 namespace Game.Loop
 {

@@ -1,4 +1,3 @@
-using FishNet.Object;
 using Game.Weapons.Shooting;
 using System;
 

@@ -5,7 +5,6 @@ using FishNet.Object.Synchronizing;
 using General.Interface;
 using MasterServerToolkit.Networking;
 using Online.Boot;
-using TriInspector;
 using UnityEngine;
 
 namespace Game.Loop

@@ -6,7 +6,6 @@ using FishNet.Observing;
 using FishNet.Object.Synchronizing;
 using General;
 using General.Interface;
-using General.Player;
 using MasterServerToolkit.Networking;
 using UnityEngine;
 

@@ -1,7 +1,7 @@
 using System.Linq;
 using FishNet.Managing;
 using FishNet.Object;
-using Game.General;
+using General;
 using UnityEngine;
 
 namespace Game.Loop

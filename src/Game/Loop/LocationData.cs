@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Game.General;
+using General;
 using UnityEngine;
 
 namespace Game.Loop

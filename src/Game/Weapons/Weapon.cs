@@ -7,8 +7,6 @@ using Game.Enemy;
 using Game.Enemy.Effects;
 using General;
 using General.Interface;
-using General.Recharge;
-using SRDebugger;
 using UnityEngine;
 
 namespace Game.Weapons

@@ -10,6 +10,7 @@ using Game.Enemy;
 using Game.Loop;
 using System;
 using UnityEngine.Serialization;
+using Boot;
 
 namespace General.Interface
 {

@@ -1,4 +1,3 @@
-using FishNet.Object.Synchronizing;
 using UnityEngine;
 
 namespace General.Interface

@@ -3,7 +3,6 @@ using FishNet.Object;
 using FishNet.Object.Synchronizing;
 using Game.Enemy;
 using System;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using MasterServerToolkit.Networking;

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using static General.Interface.MatchViewFoundCollector;
 namespace General.Interface
 {
 

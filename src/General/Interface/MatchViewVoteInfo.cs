@@ -1,7 +1,6 @@
 using FishNet.Managing;
 using UnityEngine;
 using UnityEngine.UI;
-using static General.Interface.MatchViewFoundCollector;
 
 namespace General.Interface
 {

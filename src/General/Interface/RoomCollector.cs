@@ -1,4 +1,3 @@
-using General.Connect;
 using MasterServerToolkit.MasterServer;
 using UnityEngine;
 using UnityEngine.UI;

@@ -269,7 +269,7 @@ namespace Online.Boot
                         
                         if (CameraScene != null)
                         {
-                            CameraScene.SetOrbital(true, target: enemyObject.transform);
+                            CameraScene.SetOrbital(true, followTransform: enemyObject.transform);
                             MstTimer.WaitForSeconds(3, () =>
                             {
                                 YG.YG2.InterstitialAdvShow();

@@ -32,7 +32,7 @@ namespace Game.Weapons.Projectile
         {
 
 
-            if (_overlapSettings.TryFind(out _enemies))
+            if (_overlapSettings.TryFind(out _enemies, GeneralFunc.Instance.Const.LayerRaycastFirstTeam | GeneralFunc.Instance.Const.LayerRaycastSecondTeam))
             {
                 for(int i =0; i< _enemies.Count; i++)
                 {

@@ -1,9 +1,8 @@
 using FishNet.Object;
 using FishNet.Object.Prediction;
 using FishNet.Transporting;
-using Game.General;
 using General;
-using General.Interface.Interface_MainGame;
+using static General.Interface.Interface_MainGame;
 using MasterServerToolkit.Networking;
 using UnityEngine;
 

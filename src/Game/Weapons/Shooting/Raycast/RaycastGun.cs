@@ -7,7 +7,6 @@ using FishNet.Object;
 using FishNet.Transporting;
 using Game.Enemy;
 using General;
-using DamageData = Game.General.DamageData;
 using Sequence = DG.Tweening.Sequence;
 using Random = UnityEngine.Random;
 

@@ -7,9 +7,6 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using FishNet.Connection;
 using FishNet.Object;
-using General.Services;
-using Game.Weapons.FX;
-using Pool;
 
 namespace Game.Weapons.Shooting.Raycast
 {

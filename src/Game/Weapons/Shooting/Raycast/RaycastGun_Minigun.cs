@@ -3,9 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
 using Game.Enemy;
-using Game.Weapons.FX;
-using General.Services;
-using Pool;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -1,4 +1,3 @@
-using Game.General;
 using UnityEngine;
 
 namespace Game.Weapons.Shooting.Raycast

@@ -1,0 +1,10 @@
+namespace Game.Enemy
+{
+    public interface IStateHandler
+    {
+        bool CanMove { get; }
+        bool CanAttack { get; }
+        void SetCanJump(bool value);
+        void SetVelocity(float persent);
+    }
+}

@@ -1,0 +1,8 @@
+namespace Game.Items
+{
+    public enum PickupItemType
+    {
+        Health,
+        Ammo
+    }
+}

@@ -1,0 +1,6 @@
+namespace Game.Loop
+{
+    public interface IGameLoopTimer
+    {
+    }
+}

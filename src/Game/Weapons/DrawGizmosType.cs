@@ -1,0 +1,6 @@
+namespace Game.Weapons
+{
+    public enum DrawGizmosType
+    {
+    }
+}

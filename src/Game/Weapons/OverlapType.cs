@@ -1,0 +1,8 @@
+namespace Game.Weapons
+{
+    public enum OverlapType
+    {
+        Box,
+        Sphere
+    }
+}

@@ -1,0 +1,8 @@
+namespace Game.Weapons.Shooting.Raycast
+{
+    public enum CastType
+    {
+        Ray,
+        Box
+    }
+}

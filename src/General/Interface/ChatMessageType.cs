@@ -1,0 +1,7 @@
+namespace General.Interface
+{
+    public enum ChatMessageType
+    {
+        Global
+    }
+}

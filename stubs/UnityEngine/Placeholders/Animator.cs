@@ -1,0 +1,29 @@
+// Stand-in for Unity (UnityEngine): Animator with no state machine: it stores its parameters (a trigger
+// reads as a set bool) and the state last played.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public sealed class Animator : Behaviour
+    {
+        readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
+        readonly Dictionary<string, bool> _bools = new Dictionary<string, bool>();
+        [NonSerialized] string _state = "";
+
+        public void SetFloat(string name, float value) => _floats[name] = value;
+        public float GetFloat(string name) => _floats.TryGetValue(name, out float v) ? v : 0f;
+        public void SetBool(string name, bool value) => _bools[name] = value;
+        public bool GetBool(string name) => _bools.TryGetValue(name, out bool v) && v;
+        public void SetTrigger(string name) => _bools[name] = true;
+        public void Play(string stateName) => _state = stateName;
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo(_state);
+    }
+
+    public struct AnimatorStateInfo
+    {
+        readonly string _name;
+        internal AnimatorStateInfo(string name) => _name = name;
+        public bool IsName(string name) => name == _name;
+    }
+}
