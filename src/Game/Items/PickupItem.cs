@@ -1,7 +1,6 @@
 using DG.Tweening;
 using FishNet;
 using FishNet.CodeGenerating;
-using FishNet.Component.Transforming;
 using FishNet.Connection;
 using FishNet.Object;
 using FishNet.Object.Synchronizing;

@@ -2,6 +2,7 @@ using System;
 using General.Interface;
 using UnityEngine;
 using FishNet.Object;
+using FishNet.CodeGenerating;
 using FishNet.Object.Synchronizing;
 using FishNet.Connection;
 using JetBrains.Annotations;

@@ -2,7 +2,6 @@ using FishNet;
 using FishNet.CodeGenerating;
 using FishNet.Managing;
 using FishNet.Object;
-using FishNet.Observing;
 using FishNet.Object.Synchronizing;
 using General;
 using General.Interface;

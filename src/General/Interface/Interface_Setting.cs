@@ -31,7 +31,7 @@ namespace General.Interface
             base.Enable();
             // The nickname field is shown only while the client has no valid connection, so the
             // name cannot be edited mid-session.
-            _inputFieldNickname.gameObject.SetActive(!InstanceFinder.ClientManager.Connection.IsValid);
+            _inputFieldNickname.gameObject.SetActive(!InstanceFinder.ClientManager.Connection.IsValid());
             // Prefs are reloaded on every open, so slider moves that were never confirmed with
             // Back are discarded.
             LoadPrefs();
@@ -192,7 +192,7 @@ namespace General.Interface
         {
             // Saving always happens first, whichever branch then closes the panel.
             SaveSettings();
-            if (!InstanceFinder.ClientManager.Connection.IsValid)
+            if (!InstanceFinder.ClientManager.Connection.IsValid())
             {
                 Disable();
             }

@@ -16,6 +16,7 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => _bools[name] = value;
         public bool GetBool(string name) => _bools.TryGetValue(name, out bool v) && v;
         public void SetTrigger(string name) => _bools[name] = true;
+        public void ResetTrigger(string name) => _bools[name] = false;
         public void Play(string stateName) => _state = stateName;
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo(_state);
     }

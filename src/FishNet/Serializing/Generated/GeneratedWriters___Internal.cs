@@ -7,18 +7,12 @@
  */
 using System.Runtime.InteropServices;
 using FishNet.Connection;
-using FishNet.Object.Prediction;
-using FishNet.Utility.Performance;
 using FishNet.Managing;
-using FishNet.Object.Prediction.Delegating;
-using FishNet.Object.Delegating;
 using FishNet.Transporting;
 using FishNet.Serializing;
 using System.Collections.Generic;
 using FishNet.Broadcast;
 using FishNet.Object.Synchronizing;
-using FishNet.Object.Synchronizing.Internal;
-using FishNet.Serializing.Helping;
 using UnityEngine;
 using FishNet.Object;
 using System.Runtime.CompilerServices;

@@ -1,6 +1,5 @@
 using FishNet.Managing.Timing;
 using FishNet.Object;
-using FishNet.Object.Prediction;
 using FishNet.Serializing;
 using FishNet.Transporting;
 using Game.Weapons.Shooting;

@@ -1,5 +1,4 @@
 using FishNet.Object;
-using FishNet.Object.Prediction;
 using FishNet.Transporting;
 using General;
 using static General.Interface.Interface_MainGame;
