@@ -1,7 +1,6 @@
 using FishNet.Object;
 using Game.Enemy;
 using General.Interface;
-using MasterServerToolkit.Networking;
 using UnityEngine;
 
 namespace Game.Items

@@ -1,6 +1,5 @@
 using FishNet.Object;
 using Game.Enemy;
-using MasterServerToolkit.MasterServer;
 using UnityEngine;
 
 namespace Game.Items

@@ -1,5 +1,4 @@
 using MasterServerToolkit.MasterServer;
-using MasterServerToolkit.UI;
 using UnityEngine;
 
 namespace Game.Loop

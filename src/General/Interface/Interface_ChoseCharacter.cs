@@ -4,8 +4,6 @@ using DG.Tweening;
 using FishNet;
 using Game.Enemy;
 using Game.Loop;
-using MasterServerToolkit.Extensions;
-using MasterServerToolkit.Logging;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,7 +2,6 @@ using System;
 using FishNet;
 using MasterServerToolkit.Bridges;
 using MasterServerToolkit.MasterServer;
-using MasterServerToolkit.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using YG;

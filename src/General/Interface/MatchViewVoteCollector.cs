@@ -4,8 +4,6 @@ using FishNet.Managing;
 using FishNet.Object;
 using FishNet.Object.Synchronizing;
 using Game.Loop;
-using MasterServerToolkit.Json;
-using MasterServerToolkit.Networking;
 using System;
 using System.Collections.Generic;
 using System.Linq;

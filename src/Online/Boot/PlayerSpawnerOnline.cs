@@ -6,7 +6,6 @@ using General.Interface;
 using FishNet.Connection;
 using FishNet.Managing.Scened;
 using Game.Loop;
-using MasterServerToolkit.Logging;
 using MasterServerToolkit.MasterServer;
 using MasterServerToolkit.Networking;
 

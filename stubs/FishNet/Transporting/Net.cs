@@ -341,7 +341,6 @@ namespace FishNet.Transporting
                     break;
                 case Msg.Loaded:
                     Ready.Add(clientId);
-                    Manager.SceneManager.RaiseLoaded(caller, true);
                     foreach (NetworkObject nob in Spawned.Values.OrderBy(n => n.objectId).ToArray()) SendToClient(clientId, SpawnMessage(nob));
                     foreach (NetworkConnection c in Connections.Values.Where(c => c.firstObject).ToArray())
                     {
@@ -351,6 +350,7 @@ namespace FishNet.Transporting
                         SendToClient(clientId, fo.ToArray());
                     }
                     foreach (byte[] rpc in Buffered.Values.ToArray()) SendToClient(clientId, rpc);
+                    Manager.SceneManager.RaiseLoaded(caller, true);
                     SendToClient(clientId, Begin(Msg.SpawnsDone).ToArray());
                     break;
                 case Msg.Rpc:

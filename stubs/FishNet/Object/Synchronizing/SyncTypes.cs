@@ -79,7 +79,7 @@ namespace FishNet.Object.Synchronizing
         }
     }
 
-    public class SyncDictionary<TKey, TValue> : SyncBase, IDictionary<TKey, TValue>
+    public class SyncDictionary<TKey, TValue> : SyncBase, IDictionary<TKey, TValue>, IReadOnlyDictionary<TKey, TValue>
     {
         readonly Dictionary<TKey, TValue> _items = new Dictionary<TKey, TValue>();
         public event Action<SyncDictionaryOperation, TKey, TValue, bool> OnChange;
@@ -89,6 +89,8 @@ namespace FishNet.Object.Synchronizing
         public bool IsReadOnly => false;
         public ICollection<TKey> Keys => _items.Keys;
         public ICollection<TValue> Values => _items.Values;
+        IEnumerable<TKey> IReadOnlyDictionary<TKey, TValue>.Keys => _items.Keys;
+        IEnumerable<TValue> IReadOnlyDictionary<TKey, TValue>.Values => _items.Values;
 
         public TValue this[TKey key]
         {
