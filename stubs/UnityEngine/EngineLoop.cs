@@ -298,16 +298,23 @@ namespace UnityEngine
         internal static void DestroyNow(Object obj)
         {
             if (!obj) return;
+            if (obj is Transform t) obj = t.gameObject;
             if (obj is GameObject go)
             {
-                foreach (Transform child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
-                foreach (Component c in go.components.ToArray().Reverse()) if (!(c is Transform)) DestroyComponent(c);
+                GameObject[] tree = go.GetComponentsInChildren<Transform>(true).Select(x => x.gameObject).ToArray();
+                foreach (GameObject g in tree)
+                    foreach (Component c in g.components.ToArray()) Disable(c);
+                foreach (GameObject g in tree)
+                    foreach (Component c in g.components.ToArray())
+                        if (c.awoken && !(c is Transform)) Send(c, "OnDestroy", null);
                 go.transform.parent?.children.Remove(go.transform);
-                go.transform.destroyed = true;
-                go.destroyed = true;
-                GameObject.All.Remove(go);
+                foreach (GameObject g in tree)
+                {
+                    foreach (Component c in g.components.ToArray()) Forget(c);
+                    g.destroyed = true;
+                    GameObject.All.Remove(g);
+                }
             }
-            else if (obj is Transform t) DestroyNow(t.gameObject);
             else if (obj is Component c) DestroyComponent(c);
             else obj.destroyed = true;
         }
@@ -317,8 +324,13 @@ namespace UnityEngine
             if (!c) return;
             Disable(c);
             if (c.awoken) Send(c, "OnDestroy", null);
-            c.destroyed = true;
             c.gameObject.components.Remove(c);
+            Forget(c);
+        }
+
+        static void Forget(Component c)
+        {
+            c.destroyed = true;
             Coroutines.RemoveAll(r => r.owner == c);
             Invokes.RemoveAll(i => i.owner == c);
         }

@@ -27,16 +27,16 @@ namespace FishNet.Serializing
         public NetworkObject ReadNetworkObject()
         {
             int id = Bin.ReadInt32();
-            return id < 0 ? null : NetworkObject.FindSpawned(id);
+            return id == -2 ? FishNet.InstanceFinder.NetworkManager.SpawnablePrefabs[Bin.ReadInt32()] : id < 0 ? null : NetworkObject.FindSpawned(id);
         }
 
         public NetworkBehaviour ReadNetworkBehaviour()
         {
-            int id = Bin.ReadInt32();
-            if (id < 0) return null;
+            NetworkObject nob = ReadNetworkObject();
+            if (nob == null) return null;
             byte index = Bin.ReadByte();
-            NetworkObject nob = NetworkObject.FindSpawned(id);
-            return nob == null ? null : nob.NetworkBehaviours[index];
+            if (!nob.IsSpawned) nob.Initialize();
+            return nob.NetworkBehaviours[index];
         }
 
         public T Read<T>() => (T)ReadObject(typeof(T));

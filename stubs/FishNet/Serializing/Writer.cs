@@ -33,14 +33,22 @@ namespace FishNet.Serializing
         public void WriteArray<T>(T[] value) => Serializers.WriteList(this, value, typeof(T));
         public void WriteList<T>(List<T> value) => Serializers.WriteList(this, value, typeof(T));
 
-        /// <summary>The object's id, -1 for null.</summary>
-        public void WriteNetworkObject(NetworkObject value) => Bin.Write(value == null ? -1 : value.ObjectId);
+        /// <summary>The object's id, -1 for null; a prefab that is not spawned goes as -2 and its prefab id.</summary>
+        public void WriteNetworkObject(NetworkObject value)
+        {
+            bool prefab = value != null && !value.IsSpawned && value.PrefabId >= 0;
+            Bin.Write(value == null ? -1 : prefab ? -2 : value.ObjectId);
+            if (prefab) Bin.Write(value.PrefabId);
+        }
 
         /// <summary>The object's id (-1 for null) and the behaviour's index on it.</summary>
         public void WriteNetworkBehaviour(NetworkBehaviour value)
         {
-            WriteNetworkObject(value == null ? null : value.NetworkObject);
-            if (value != null) Bin.Write(value.ComponentIndex);
+            NetworkObject nob = value == null ? null : value.NetworkObject;
+            WriteNetworkObject(nob);
+            if (nob == null) return;
+            if (!nob.IsSpawned) nob.Initialize();
+            Bin.Write(value.ComponentIndex);
         }
 
         /// <summary>Through the writer registered with <see cref="GenericWriter{T}"/>, else the built-in one for the type.</summary>

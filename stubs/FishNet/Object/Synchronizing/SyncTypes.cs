@@ -15,8 +15,8 @@ namespace FishNet.Object.Synchronizing
 
     public abstract class SyncBase
     {
-        internal NetworkBehaviour behaviour;
-        internal int index;
+        [NonSerialized] internal NetworkBehaviour behaviour;
+        [NonSerialized] internal int index;
 
         internal void Bind(NetworkBehaviour nb, int i)
         {
@@ -42,9 +42,12 @@ namespace FishNet.Object.Synchronizing
         internal abstract void ReadChange(Reader r);
     }
 
+    /// <summary>Serializable, as a mutable [SerializeField] SyncVar holds its value in the scene file.</summary>
+    [Serializable]
     public class SyncVar<T> : SyncBase
     {
-        T _value, _initial;
+        T _value;
+        [NonSerialized] T _initial;
         public event Action<T, T, bool> OnChange;
 
         public SyncVar() { }
