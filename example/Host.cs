@@ -24,11 +24,12 @@ namespace Example
         /// <summary>Where the game's log and the commands' answers go.</summary>
         public Action<string> Output = Console.WriteLine;
 
-        public Host(string saveDir = null)
+        /// <param name="privateAssemblies">More assemblies each peer loads on its own (a test's probes).</param>
+        public Host(string saveDir = null, params string[] privateAssemblies)
         {
             _saveDir = saveDir ?? Path.Combine(Path.GetTempPath(), "team-shooter-saves");
             Directory.CreateDirectory(_saveDir);
-            Peers = new Peers(typeof(Host).Assembly.Location.Replace("Example.dll", "Game.dll"), "Example");
+            Peers = new Peers(typeof(Host).Assembly.Location.Replace("Example.dll", "Game.dll"), privateAssemblies.Append("Example").ToArray());
             Peers.Log = line => Output(line);
             Peers.ClientCount = Master.SetOnlinePlayers;
             Master.Spawner = (options, address) =>
