@@ -186,8 +186,9 @@ namespace Example
         }
 
         /// <summary>
-        /// A weapon prefab: a networked object with its damage, fire rate, clip, particles and crosshairs. It has no animator: the
-        /// engine stand-in plays no clips, so a reload clip's end event would never come (without one the game ends it at once).
+        /// A weapon prefab: a networked object with its damage, fire rate, clip, particles and crosshairs. A gun has no animator:
+        /// without one the game ends a reload at once. A projectile or melee weapon attacks again only at its fire clip's end
+        /// event (OnAttackEnd), so it has an animator with that event, and the reload clip's end event (OnReloadEnd).
         /// </summary>
         static T Gun<T>(string name, int minDamage, int maxDamage, float fireRate, int clip = 30, Type type = null) where T : Weapon
         {
@@ -197,6 +198,13 @@ namespace Example
                 .Set("_particleConfig", _particles).Set("_interfaceConfig", _interfaceConfig);
             if (weapon is WeaponShooting) weapon.Set("_clipSize", clip).Set("_maxReloadAmount", clip).Set("MaxAmmo", clip * 4);
             if (weapon is RaycastGun) weapon.Set("_distance", 100f);
+            if (weapon is ProjectileWeapon || weapon is WeaponMelee)
+            {
+                var animator = go.AddComponent<Animator>();
+                animator.AddEvent("Fire", fireRate, nameof(Weapon.OnAttackEnd));
+                animator.AddEvent("Reload", 0.3f, nameof(WeaponShooting.OnReloadEnd));
+                weapon.Set("_networkAnimator", go.AddComponent<NetworkAnimator>());
+            }
             go.GetComponent<NetworkObject>().PrefabId = _spawnable.Count;
             _spawnable.Add(go.GetComponent<NetworkObject>());
             return weapon;

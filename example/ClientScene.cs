@@ -105,7 +105,7 @@ namespace Example
             var weapons = Make.Add<Interface_MobileInput_WeaponView>("WeaponView", mobile.transform);
             weapons.Set("_collectors", Enumerable.Range(0, 3).Select(i => Make.Add<WeaponViewCollector>("Weapon" + i, weapons.transform)).ToArray());
             mobile.Set("_weaponViewCollector", weapons).Set("_touchPad", Make.Add<Touchpad>("TouchPad", mobile.transform))
-                .Set("_buttonRightMouse", Make.Button("ButtonRightMouse", mobile.transform).gameObject);
+                .Set("_buttonRightMouse", Make.Button("ButtonRightMouse", mobile.transform).gameObject).Set("_testInIspector", Device.TouchScreen);
 
             var quit = Screen<Interface_Quit>("Quit");
             Button leave = Make.Button("ButtonQuit", quit.transform, "Quit");
@@ -171,7 +171,7 @@ namespace Example
 
             foreach (Type t in new[] { typeof(ClientToMasterConnector), typeof(AuthBehaviour), typeof(MatchmakingBehaviour) }) Make.Object(t.Name, null, t);
             Assets.AddNetworkManager();
-            Make.Add<Matchmaker>("Matchmaker").Set("_sceneBoot", "Client").Set("_interfaceManager", _manager);
+            Make.Add<Matchmaker>("Matchmaker", kept).Set("_sceneBoot", "Client").Set("_interfaceManager", _manager);
 
             Canvas sky = Make.Canvas("Sky");
             string[] skies = { "Day", "Sunset", "Night" };

@@ -73,6 +73,19 @@ namespace Example
 
         public static string Mouse(int button, bool held) => Key((KeyCode.Mouse0 + button).ToString(), held);
 
+        /// <summary>A touch device: the client scene sets the touch overlay's flag.</summary>
+        public static bool TouchScreen { get; private set; }
+        public static void SetTouchScreen() => TouchScreen = true;
+
+        /// <summary>Holds or releases a SimpleInput button, or touches the touch pad ("TouchPad").</summary>
+        public static string Touch(string name, bool held)
+        {
+            if (name != "TouchPad") SimpleInput.SetButton(name, held);
+            else if (UnityEngine.Object.FindObjectOfType<SimpleInputNamespace.Touchpad>() is { } pad) pad.SetTouch(held);
+            else return "no touch pad";
+            return null;
+        }
+
         public static void Axis(string name, float value)
         {
             Input.SetAxis(name, value);
@@ -81,6 +94,7 @@ namespace Example
 
         public static void Lang(string lang) => YG.YG2.lang = lang;
         public static void SavePath(string path) => YG.YG2.SavePath = path;
+        public static void Seed(int seed) => UnityEngine.Random.InitState(seed);
 
         /// <summary>Each enabled canvas with the texts and buttons shown in it.</summary>
         public static string Screen()

@@ -16,6 +16,8 @@ namespace Example
         readonly Dictionary<int, Peer> _clients = new Dictionary<int, Peer>();
         readonly List<(Peer peer, Action release, int frames)> _holds = new List<(Peer, Action, int)>();
         readonly string _saveDir;
+        /// <summary>The language of the clients started from now on (set by "lang").</summary>
+        string _lang;
         Peer _current;
 
         public readonly Peers Peers;
@@ -43,12 +45,16 @@ namespace Example
         }
 
         /// <summary>The client peer with that number, started on the menu scene on first use.</summary>
-        public Peer Client(int n)
+        public Peer Client(int n, bool touchScreen = false)
         {
             if (_clients.TryGetValue(n, out Peer peer)) return peer;
             peer = Peers.Start($"client{n}", false);
             Master.Attach(peer);
             peer.Call(Device, "SavePath", Path.Combine(_saveDir, $"client{n}.json"));
+            if (touchScreen) peer.Call(Device, "SetTouchScreen");
+            if (_lang != null) peer.Call(Device, "Lang", _lang);
+            // Each player's own random start (nicknames, room names), as each game process has.
+            if (n > 1) peer.Call(Device, "Seed", n);
             Scenes(peer, "Client");
             return _clients[n] = peer;
         }
@@ -74,7 +80,10 @@ namespace Example
                         _holds[h] = hold;
                         continue;
                     }
+                    // Released on the peer that holds it, whichever client the commands go to now.
+                    (Peer current, _current) = (_current, hold.peer);
                     hold.release();
+                    _current = current;
                     _holds.RemoveAt(h);
                 }
             }
@@ -117,6 +126,8 @@ namespace Example
                         Hold(args, 2, held => (string)_current.Call(Device, "Mouse", (int)Number(1), held));
                         break;
                     case "axis":
+                        // "Mouse X" and "Mouse Y" are two words: they make one name.
+                        if (Arg(1) == "Mouse") args = args.Skip(3).Prepend($"Mouse {Arg(2)}").Prepend("axis").ToArray();
                         float value = Number(2);
                         Hold(args, 3, held =>
                         {
@@ -126,8 +137,12 @@ namespace Example
                         break;
                     case "wait": Step(Frames(args, 1)); break;
                     case "screen": Output((string)_current.Call(Device, "Screen")); break;
-                    case "client": _current = Client((int)Number(1)); Output($"commands go to client{(int)Number(1)}"); break;
+                    case "touch":
+                        Hold(args, 2, held => (string)_current.Call(Device, "Touch", Arg(1), held));
+                        break;
+                    case "client": _current = Client((int)Number(1), Arg(2) == "touch"); Output($"commands go to client{(int)Number(1)}"); break;
                     case "lang": Output(Arg(1) == "ru" || Arg(1) == "en" ? Lang(Arg(1)) : "lang takes ru or en"); break;
+                    case "master": Master.Reachable = Arg(1) != "off"; Output($"master {(Master.Reachable ? "on" : "off")}"); break;
                     default: Output($"unknown command '{args[0]}'"); break;
                 }
             }
@@ -140,7 +155,7 @@ namespace Example
 
         string Lang(string lang)
         {
-            _current.Call(Device, "Lang", lang);
+            _current.Call(Device, "Lang", _lang = lang);
             return $"language {lang}";
         }
     }

@@ -8,7 +8,7 @@ namespace Example
         public static void Main()
         {
             var host = new Host();
-            Console.WriteLine("Commands: click NAME, type NAME TEXT, slide NAME VALUE, pick NAME INDEX, key KEY [SECONDS], mouse BUTTON [SECONDS], axis NAME VALUE [SECONDS], wait SECONDS, screen, client N, lang ru|en, quit");
+            Console.WriteLine("Commands: click NAME, type NAME TEXT, slide NAME VALUE, pick NAME INDEX, key KEY [SECONDS], mouse BUTTON [SECONDS], axis NAME VALUE [SECONDS], touch NAME [SECONDS], wait SECONDS, screen, client N [touch], lang ru|en, master on|off, quit");
             string line;
             while ((line = Console.ReadLine()) != null && host.Execute(line)) { }
         }

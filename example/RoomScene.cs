@@ -148,17 +148,17 @@ namespace Example
                 {
                     CapturePoint[] chain = new[] { -8f, 0f, 8f }.Select((z, i) => Point("Point" + i, mode, z)).ToArray();
                     return mode.gameObject.AddComponent<MultiCaptureManager>().Set("_blueTeamPoints", chain.Take(1).ToArray())
-                        .Set("_centerPoint", chain[1]).Set("_yellowTeamPoints", chain.Skip(2).ToArray()).Set("_timeToEnd", 180f).Set("_countRound", 2);
+                        .Set("_centerPoint", chain[1]).Set("_yellowTeamPoints", chain.Skip(2).ToArray()).Set("_timeToEnd", type == MatchMapType.Building ? 12f : 180f).Set("_countRound", 2);
                 }),
                 (MatchType.HoldThePoint, mode => mode.gameObject.AddComponent<KingOfTheHillManager>()
-                    .Set("_capturePoint", Point("Hill", mode, 0f)).Set("_timeToWin", 60f).Set("_countRound", 2)),
+                    .Set("_capturePoint", Point("Hill", mode, 0f)).Set("_timeToWin", 5f).Set("_countRound", 2)),
                 (MatchType.DeathMatch, mode => mode.gameObject.AddComponent<DeathmatchManager>().Set("_countKillToEndRound", 10).Set("_countRound", 3)),
             };
             var infos = modes.Select(m =>
             {
                 GameObject mode = Make.Object("Mode_" + m.type, root.transform, typeof(NetworkObject), typeof(LocationCollector));
                 mode.SetActive(false);
-                ModesManager_Base manager = m.make(mode.transform).Set("_timePrepare", 10f).Set("_timeWaitBtwRound", 5f);
+                ModesManager_Base manager = m.make(mode.transform).Set("_timePrepare", 6f).Set("_timeWaitBtwRound", 2f);
                 mode.GetComponent<LocationCollector>().Set("_locationData", location).Set("_modesManager", manager);
                 return new GameLoopManager.MapInfo().Set("_matchTypeInfo", m.type).Set("_map", mode).Set("_locationSpawnPoints", mode.GetComponent<LocationCollector>());
             }).ToArray();
@@ -180,7 +180,7 @@ namespace Example
             var box = go.GetComponent<BoxCollider>();
             (box.isTrigger, box.size, box.center) = (true, new Vector3(6f, 4f, 6f), new Vector3(0f, 2f, 0f));
             go.GetComponent<Rigidbody>().isKinematic = true;
-            return go.GetComponent<CapturePoint>().Set("_triggerEvent", go.GetComponent<TriggerEvent>()).Set("_pointName", name);
+            return go.GetComponent<CapturePoint>().Set("_triggerEvent", go.GetComponent<TriggerEvent>()).Set("_pointName", name).Set("_captureTime", 2f);
         }
     }
 }

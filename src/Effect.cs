@@ -10,7 +10,7 @@ using UnityEngine;
 [Serializable]
 public class Effect : ITimer
 {
-    public NetworkObject EnemyWhoInvoke { get; private set; }
+    public NetworkObject EnemyWhoInvoke { get; set; }
     [SerializeField]
     protected EffectType _type;
     public EffectType Type => _type;

@@ -45,7 +45,11 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        public static float GetAxisRaw(string axisName) => Axes.TryGetValue(axisName, out float v) ? v : 0f;
+        /// <summary>An axis the device set, else Unity's default keys: A/D and the side arrows for "Horizontal", W/S and up/down for "Vertical".</summary>
+        public static float GetAxisRaw(string axisName) => Axes.TryGetValue(axisName, out float v) && v != 0f ? v
+            : axisName == "Horizontal" ? Keys(KeyCode.D, KeyCode.RightArrow) - Keys(KeyCode.A, KeyCode.LeftArrow)
+            : axisName == "Vertical" ? Keys(KeyCode.W, KeyCode.UpArrow) - Keys(KeyCode.S, KeyCode.DownArrow) : 0f;
+        static float Keys(KeyCode key, KeyCode arrow) => GetKey(key) || GetKey(arrow) ? 1f : 0f;
         public static float GetAxis(string axisName) => GetAxisRaw(axisName);
     }
 }

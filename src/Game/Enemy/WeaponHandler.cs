@@ -857,7 +857,7 @@ namespace Game.Enemy
 
                 if (weaponShooting is RaycastGun_NoAmmo)
                 {
-                    return false;
+                    continue;
                 }
 
                 if (weaponShooting == null)

@@ -207,8 +207,8 @@ namespace Game.Loop
                 AudioClip clip = YG.YG2.lang switch
                 {
                     "ru" => GeneralFunc.Instance.Sound.OnMyTeamLostPointRu,
-                    "en" => GeneralFunc.Instance.Sound.OnEnemyTryCapturePointEn,
-                    _ => GeneralFunc.Instance.Sound.OnEnemyTryCapturePointEn
+                    "en" => GeneralFunc.Instance.Sound.OnMyTeamLostPointEn,
+                    _ => GeneralFunc.Instance.Sound.OnMyTeamLostPointEn
                 };
 
                 if (clip != null)

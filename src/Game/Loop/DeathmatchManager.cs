@@ -45,6 +45,16 @@ namespace Game.Loop
             _countKillRed = 0;
         }
 
+        /// <summary>
+        /// Kills during the wait between rounds do not count; the next OnBeforeStart subscribes
+        /// again.
+        /// </summary>
+        protected override void OnBeforeRoundWait()
+        {
+            GameDataManager.Instance.OnPlayerDoKillEvent -= OnPlayerDoKill;
+            _isSubscribe = false;
+        }
+
         protected override void OnEndGame()
         {
             base.OnEndGame();

@@ -194,6 +194,7 @@ namespace Game.Loop
                 Debug.LogError("map not found");
             }
             
+            Observer_InvokeMainEnd();
             GameLoopManager.Instance.ShowVoteMap();
         }
         
@@ -214,6 +215,8 @@ namespace Game.Loop
             {
                 Debug.LogError("map not found");
             }
+            
+            Observer_InvokeMainEnd();
         }
 
         private void OnVoteTimerChange(SyncTimerOperation op, float prev, float next, bool asServer)
@@ -273,6 +276,8 @@ namespace Game.Loop
             }
         }
 
+        public void UpdateKingOfTheHillStats(CaptureData captureData) => OnKingOfTheHillStatsChangeEvent?.Invoke(captureData);
+
         /// <summary>
         /// ExcludeServer keeps a host from running these handlers twice; server-side logic already
         /// ran in the timer callbacks.
@@ -309,6 +314,9 @@ namespace Game.Loop
             OnMainStartEvent?.Invoke();
             PlaySoundOnGameStart();
         }
+
+        [ObserversRpc(ExcludeServer = true)]
+        private void Observer_InvokeMainEnd() => OnMainEndEvent?.Invoke();
 
         [Client]
         private void PlaySoundOnGameStart()

@@ -32,11 +32,13 @@ namespace Game.Loop
         }
 
         /// <summary>
-        /// The change handlers are added here and removed in OnEndGame, so each game subscribes
-        /// exactly once.
+        /// The change handlers are removed before being added again, so a round's start never
+        /// subscribes them twice.
         /// </summary>
         protected override void OnStartGame()
         {
+            _blueWinnerRound.OnChange -= OnBlueWinnerRoundChange;
+            _yellowWinnerRound.OnChange -= OnYellowWinnerRoundChange;
             _blueWinnerRound.OnChange += OnBlueWinnerRoundChange;
             _yellowWinnerRound.OnChange += OnYellowWinnerRoundChange;
             _gameEnded = false;

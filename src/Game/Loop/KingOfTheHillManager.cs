@@ -168,6 +168,7 @@ namespace Game.Loop
             {
                 Interface_Mode_KingOfTheHill.Instance.UpdateInterface(captureData);
                 GameLoop_Timer.Instance.UpdateGameLoopTimer(timerData);
+                GameLoop_Timer.Instance.UpdateKingOfTheHillStats(captureData);
             }
         }
         

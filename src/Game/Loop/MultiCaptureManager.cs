@@ -152,7 +152,8 @@ namespace Game.Loop
             
             base.OnStartGame();
             // Subscribed after the base start so the finish handler sees the timer that was just
-            // started; OnEndGame removes the subscription.
+            // started; removed first so each round's start subscribes once.
+            _timerToWin.OnChange -= OnTimerToWinChange;
             _timerToWin.OnChange += OnTimerToWinChange;
         }
 

@@ -255,6 +255,7 @@ namespace Game.Weapons
                 {
                     if (enemy != null)
                     {
+                        effect.EnemyWhoInvoke = enemy.GetNetworkObject();
                         EffectInfo info = new EffectInfo()
                         {
                             Main = effect,

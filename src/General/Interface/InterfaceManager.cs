@@ -132,6 +132,7 @@ namespace General.Interface
             {
                 matchmaking.OnRoomStartedEvent.AddListener(OnRoomStarted);
                 matchmaking.OnRoomStartFailedEvent.AddListener(OnRoomStartFailed);
+                matchmaking.OnAccessDeniedEvent.RemoveListener(OnAccessDenied);
                 matchmaking.OnAccessDeniedEvent.AddListener(OnAccessDenied);
             }, 4f);
             
@@ -160,7 +161,6 @@ namespace General.Interface
             {
                 matchmaking.OnRoomStartedEvent.RemoveListener(OnRoomStarted);
                 matchmaking.OnRoomStartFailedEvent.RemoveListener(OnRoomStartFailed);
-                matchmaking.OnAccessDeniedEvent.RemoveListener(OnAccessDenied);
             }
 
             ClientToMasterConnector connector = null;
@@ -279,8 +279,8 @@ namespace General.Interface
                     Debug.LogWarning("Found created game: " + hashRoom.Name);
                     MatchmakingBehaviour.Instance.StartMatch(hashRoom);
 
-                    // Event handlers are dropped once a room is being joined. A later failure
-                    // handler re-adds them.
+                    // Event handlers are dropped once a room is being joined; the access-denied
+                    // handler stays and re-adds them.
                     Unsubscribe();
                 }
                 else

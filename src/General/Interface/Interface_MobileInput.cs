@@ -20,7 +20,7 @@ namespace General.Interface
         private void Start()
         {
             // The browser-side touch check is requested here, but Mobile comes only from
-            // IsMobileDevice, which always returns false.
+            // IsMobileDevice, which follows _testInIspector.
             Application.ExternalEval("checkForTouchDevice()");
             Disable();
             _buttonRightMouse.SetActive(false);
@@ -28,7 +28,6 @@ namespace General.Interface
         }
         public override void Enable()
         {
-            // Because Mobile is false, this panel never becomes visible through Enable.
             if (Mobile)
             {
                 base.Enable();
@@ -41,7 +40,7 @@ namespace General.Interface
 
         public bool IsMobileDevice()
         {
-            Mobile = false;
+            Mobile = _testInIspector;
             return Mobile;
         }
     }

@@ -253,8 +253,7 @@ namespace General.Interface
 
             for (int i = 0; i < _nextXPText.Length; i++)
             {
-                // This loop starts at level 0 and covers levels 0 to CurrentLevel-1, so the result
-                // matches the costs summed in GetCurrentLevelXP.
+                // The total of levels 1 to CurrentLevel: the XP at which the next level is reached.
                 if (_nextXPText[i] != null) _nextXPText[i].text = GetTotalXPForLevel(CurrentLevel).ToString();
             }
         }
@@ -262,7 +261,7 @@ namespace General.Interface
         private int GetTotalXPForLevel(int targetLevel)
         {
             int totalXP = 0;
-            for (int i = 0; i < targetLevel; i++)
+            for (int i = 1; i <= targetLevel; i++)
             {
                 totalXP += GetXPForLevel(i);
             }

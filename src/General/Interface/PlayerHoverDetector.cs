@@ -105,8 +105,8 @@ namespace General.Interface
                         ShowPlayerInfo(enemy);
                     }
 
-                    // Если попали не по игроку, скрываем интерфейс
-                    else if (enemy == null)
+                    // Если попали не по союзнику (не по игроку или по противнику), скрываем интерфейс
+                    else if (enemy != _enemy)
                     {
                         HidePlayerInfo();
                         _currentHoveredPlayer = null;

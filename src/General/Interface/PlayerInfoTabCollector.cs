@@ -66,14 +66,14 @@ namespace General.Interface
 
         public void SetIndexCharacter(int index)
         {
-            // Unlike SetTeam, this always shows the hero icon whatever the team, and
-            // IndexCharacter is not updated.
+            // Unlike SetTeam, this always shows the hero icon whatever the team.
+            IndexCharacter = index;
             _imageHero.sprite = GeneralFunc.Instance.Hero.Configs[index].IconFullEnable;
         }
 
         public void SetTeam(TeamType teamType)
         {
-            // The hero icon here comes from the stored IndexCharacter, which only Set updates.
+            // The hero icon here comes from the stored IndexCharacter.
             _imageHero.sprite = teamType == InterfaceManager.Instance.Character.Info.TeamType
                 ? GeneralFunc.Instance.Hero.Configs[IndexCharacter].IconFullEnable
                 : GeneralFunc.Instance.Const.EnemyIcon;

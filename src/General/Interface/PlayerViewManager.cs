@@ -83,7 +83,7 @@ namespace General.Interface
            if (GameLoop_Timer.Instance != null)
            {
                GameLoop_Timer.Instance.OnTimerChangeEvent += UpdateTimer;
-               GameLoop_Timer.Instance.OnMainEndEvent += OnPrepareStart;
+               GameLoop_Timer.Instance.OnPrepareStartEvent += OnPrepareStart;
                GameLoop_Timer.Instance.OnKingOfTheHillStatsChangeEvent += UpdateKingOfTheHillStats;
            }
            else { Debug.LogError("GameLoop_Timer.Instance is null"); }

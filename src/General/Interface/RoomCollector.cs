@@ -118,8 +118,8 @@ namespace General.Interface
                 InterfaceManager.Instance.ErrorPopup.ShowError(ErrorPopupData.ErrorType.VersionMismatch);
                 return;
             }
-            // Interface events are unsubscribed before the match starts, and the loading screen is
-            // shown after it.
+            // Interface events but the access-denied handler are unsubscribed before the match
+            // starts, and the loading screen is shown after it.
             InterfaceManager.Instance.Unsubscribe();
             MasterServerToolkit.Bridges.MatchmakingBehaviour.Instance.StartMatch(GameInfo);
             InterfaceManager.Instance.Load.Enable();

@@ -56,7 +56,11 @@ namespace KinematicCharacterControllerNetworked.Examples
             _camera.transform.localRotation = Quaternion.Euler(_pitch, 0f, 0f);
         }
 
-        static float Axis(string name) => Input.GetAxisRaw(name) + SimpleInput.GetAxisRaw(name);
+        static float Axis(string name)
+        {
+            float key = Input.GetAxisRaw(name);
+            return key != 0f ? key : SimpleInput.GetAxisRaw(name);
+        }
 
         bool Can(string state) => !_stateHandler || (bool)_stateHandler.GetType().GetProperty(state).GetValue(_stateHandler);
     }

@@ -10,7 +10,9 @@ namespace UnityEngine.UI
 
     public class Text : Graphic
     {
-        public virtual string text { get; set; } = "";
+        string _text = "";
+        // Unity's Text keeps "" when given null.
+        public virtual string text { get => _text; set => _text = value ?? ""; }
     }
 
     public class Image : Graphic

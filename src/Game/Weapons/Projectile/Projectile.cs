@@ -197,7 +197,7 @@ namespace Game.Weapons.Projectile
 
         protected virtual bool IsEnemy(IEnemy enemy)
         {
-            return enemy?.GetTeam() == TeamType.Red || enemy?.GetTeam() != _teamType;
+            return enemy?.GetTeam() == TeamType.None || enemy?.GetTeam() != _teamType;
         }
 
         protected virtual void Dispose(Collision collision = null)

@@ -26,7 +26,7 @@ namespace Game.Weapons.Projectile
                 {
                     neto = netoBeh.NetworkObject;
                 }
-                DamageData data = new DamageData(_damage, neto);
+                DamageData data = new DamageData(_damage, _enemy.GetNetworkObject());
 
                 enemy.ApplyDamage(data);
             }

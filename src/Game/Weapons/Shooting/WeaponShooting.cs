@@ -67,7 +67,7 @@ namespace Game.Weapons.Shooting
                     Debug.LogError("No target muzzle found");
                 }
                 
-                MstTimer.WaitForSeconds(0.2f, () => { UpdateAmmoUi(); });
+                MstTimer.WaitForSeconds(0.2f, () => { if (gameObject.activeSelf) UpdateAmmoUi(); });
             }
         }
 

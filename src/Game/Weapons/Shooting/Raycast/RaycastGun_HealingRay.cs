@@ -212,7 +212,7 @@ namespace Game.Weapons.Shooting.Raycast
 
         protected override LayerMask GetLayerToCast()
         {
-            return ~(1 << (_characterInfo.Value.TeamType == TeamType.Blue ? GeneralFunc.Instance.Const.LayerRaycastSecondTeam : GeneralFunc.Instance.Const.LayerRaycastFirstTeam));
+            return ~(_characterInfo.Value.TeamType == TeamType.Blue ? GeneralFunc.Instance.Const.LayerRaycastSecondTeam : GeneralFunc.Instance.Const.LayerRaycastFirstTeam);
         }
 
         protected override void UseAmmo()
@@ -232,7 +232,7 @@ namespace Game.Weapons.Shooting.Raycast
         {
             if (_enemyMember != null)
             {
-                if (base.IsClientInitialized)
+                if (base.IsOwner)
                 {
                     _enemyMember.Server_ChangeHealth(_healingValue, true);
                 }
