@@ -20,7 +20,7 @@ namespace UnityEngine
             for (Type t = type; t != null && t != typeof(object) && t != typeof(Object); t = t.BaseType)
             foreach (FieldInfo f in t.GetFields(Fields))
             {
-                if (f.IsNotSerialized || f.IsInitOnly || f.IsLiteral || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+                if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsInitOnly || f.IsLiteral || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                 bool engine = t.Assembly == typeof(Object).Assembly;
                 if (engine || f.IsPublic || f.IsDefined(typeof(SerializeField), false)) list.Add(f);
             }
