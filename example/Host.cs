@@ -80,10 +80,7 @@ namespace Example
                         _holds[h] = hold;
                         continue;
                     }
-                    // Released on the peer that holds it, whichever client the commands go to now.
-                    (Peer current, _current) = (_current, hold.peer);
                     hold.release();
-                    _current = current;
                     _holds.RemoveAt(h);
                 }
             }
@@ -92,15 +89,17 @@ namespace Example
         static int Frames(string[] args, int index)
             => args.Length > index ? Math.Max(1, (int)Math.Round(float.Parse(args[index], CultureInfo.InvariantCulture) / 0.02f)) : 1;
 
-        void Hold(string[] args, int timeIndex, Func<bool, string> set)
+        /// <summary>Holds on the current client; released there once its time has run, whichever client the commands go to then.</summary>
+        void Hold(string[] args, int timeIndex, Func<Peer, bool, string> set)
         {
-            string error = set(true);
+            Peer peer = _current;
+            string error = set(peer, true);
             if (error != null)
             {
                 Output(error);
                 return;
             }
-            _holds.Add((_current, () => set(false), Frames(args, timeIndex)));
+            _holds.Add((peer, () => set(peer, false), Frames(args, timeIndex)));
         }
 
         /// <summary>Runs one console line; false on quit.</summary>
@@ -120,25 +119,25 @@ namespace Example
                     case "slide": Output((string)_current.Call(Device, "Slide", Arg(1), Number(2))); break;
                     case "pick": Output((string)_current.Call(Device, "Pick", Arg(1), (int)Number(2))); break;
                     case "key":
-                        Hold(args, 2, held => (string)_current.Call(Device, "Key", Arg(1), held));
+                        Hold(args, 2, (peer, held) => (string)peer.Call(Device, "Key", Arg(1), held));
                         break;
                     case "mouse":
-                        Hold(args, 2, held => (string)_current.Call(Device, "Mouse", (int)Number(1), held));
+                        Hold(args, 2, (peer, held) => (string)peer.Call(Device, "Mouse", (int)Number(1), held));
                         break;
                     case "axis":
                         // "Mouse X" and "Mouse Y" are two words: they make one name.
                         if (Arg(1) == "Mouse") args = args.Skip(3).Prepend($"Mouse {Arg(2)}").Prepend("axis").ToArray();
                         float value = Number(2);
-                        Hold(args, 3, held =>
+                        Hold(args, 3, (peer, held) =>
                         {
-                            _current.Call(Device, "Axis", Arg(1), held ? value : 0f);
+                            peer.Call(Device, "Axis", Arg(1), held ? value : 0f);
                             return null;
                         });
                         break;
                     case "wait": Step(Frames(args, 1)); break;
                     case "screen": Output((string)_current.Call(Device, "Screen")); break;
                     case "touch":
-                        Hold(args, 2, held => (string)_current.Call(Device, "Touch", Arg(1), held));
+                        Hold(args, 2, (peer, held) => (string)peer.Call(Device, "Touch", Arg(1), held));
                         break;
                     case "client": _current = Client((int)Number(1), Arg(2) == "touch"); Output($"commands go to client{(int)Number(1)}"); break;
                     case "lang": Output(Arg(1) == "ru" || Arg(1) == "en" ? Lang(Arg(1)) : "lang takes ru or en"); break;
