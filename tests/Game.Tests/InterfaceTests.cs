@@ -1,3 +1,4 @@
+using Example;
 using Boot;
 using General.Interface;
 using UnityEngine;
@@ -11,10 +12,10 @@ namespace Game.Tests
         [Fact]
         public void BootLoadShowsWholePercentAndTogglesItsCanvas()
         {
-            var boot = Scene.Add<Interface_BootLoad>();
+            var boot = Build.Add<Interface_BootLoad>("Interface_BootLoad");
             boot.SetProgress(0.567f);
-            Assert.Equal("56%", Scene.Get<Text>(boot, "_textProgress").text);
-            Assert.Equal(0.56f, Scene.Get<Image>(boot, "_imageFillAmount").fillAmount, 3);
+            Assert.Equal("56%", Build.Get<Text>(boot, "_textProgress").text);
+            Assert.Equal(0.56f, Build.Get<Image>(boot, "_imageFillAmount").fillAmount, 3);
 
             boot.SwitchEnable();
             Assert.False(boot.IsEnable());
@@ -25,8 +26,8 @@ namespace Game.Tests
         [Fact]
         public void PlayerHoverShowsNameHealthAndBarThenHides()
         {
-            var hover = Scene.Add<Interface_PlayerHover>();
-            var panel = Scene.Get<CanvasGroup>(hover, "_panel");
+            var hover = Build.Add<Interface_PlayerHover>("Interface_PlayerHover");
+            var panel = Build.Get<CanvasGroup>(hover, "_panel");
             Assert.Equal(0f, panel.alpha);
 
             hover.ShowPlayerInfo("Bob", 30, 120);
@@ -44,30 +45,30 @@ namespace Game.Tests
         [Fact]
         public void MobileWeaponViewPutsOneSpriteInEachView()
         {
-            var view = Scene.Add<Interface_MobileInput_WeaponView>();
-            var collectors = new[] { Scene.Add<WeaponViewCollector>(), Scene.Add<WeaponViewCollector>() };
-            Scene.Set(view, "_collectors", collectors);
+            var view = Build.Add<Interface_MobileInput_WeaponView>("Interface_MobileInput_WeaponView");
+            var collectors = new[] { Build.Add<WeaponViewCollector>("WeaponViewCollector"), Build.Add<WeaponViewCollector>("WeaponViewCollector") };
+            Build.Set(view, "_collectors", collectors);
             var sprites = new[] { new Sprite { name = "rifle" }, new Sprite { name = "pistol" }, new Sprite { name = "spare" } };
 
             view.Set(sprites);
 
-            Assert.Same(sprites[0], Scene.Get<Image>(collectors[0], "_image").sprite);
-            Assert.Same(sprites[1], Scene.Get<Image>(collectors[1], "_image").sprite);
+            Assert.Same(sprites[0], Build.Get<Image>(collectors[0], "_image").sprite);
+            Assert.Same(sprites[1], Build.Get<Image>(collectors[1], "_image").sprite);
         }
 
         [Fact]
         public void RoomButtonShowsNameCountAndReportsItsClick()
         {
-            var room = Scene.Add<ButtonRoom>();
+            var room = Build.Add<ButtonRoom>("ButtonRoom");
             ButtonRoom clicked = null;
             room.OnClickEvent += b => clicked = b;
 
             room.Init("Arena", 3, 12);
-            Scene.Get<Button>(room, "_button").Press();
+            Build.Get<Button>(room, "_button").Press();
 
-            Assert.Equal("Arena", Scene.Get<Text>(room, "_textNameRoom").text);
-            Assert.Equal("3/12", Scene.Get<Text>(room, "_textCountPlayer").text);
-            Assert.Equal(0.25f, Scene.Get<Image>(room, "_imageBar").fillAmount, 3);
+            Assert.Equal("Arena", Build.Get<Text>(room, "_textNameRoom").text);
+            Assert.Equal("3/12", Build.Get<Text>(room, "_textCountPlayer").text);
+            Assert.Equal(0.25f, Build.Get<Image>(room, "_imageBar").fillAmount, 3);
             Assert.Same(room, clicked);
         }
 
@@ -89,8 +90,8 @@ namespace Game.Tests
         [Fact]
         public void OutlineButtonReportsItsStateOnlyWhileEnabled()
         {
-            var outline = Scene.Add<SimpleButtonOutline>();
-            var button = Scene.Get<Button>(outline, "_button");
+            var outline = Build.Add<SimpleButtonOutline>("SimpleButtonOutline");
+            var button = Build.Get<Button>(outline, "_button");
             var reports = new System.Collections.Generic.List<bool>();
             outline.OnClickEvent += (_, state) => reports.Add(state);
 
@@ -101,7 +102,7 @@ namespace Game.Tests
             button.Press();
 
             Assert.Equal(new[] { false, true }, reports);
-            Assert.True(Scene.Get<Image>(outline, "_outline").enabled);
+            Assert.True(Build.Get<Image>(outline, "_outline").enabled);
         }
     }
 }

@@ -1,3 +1,4 @@
+using Example;
 using System.Linq;
 using Game.Loop;
 using General;
@@ -8,7 +9,7 @@ namespace Game.Tests
     /// <summary>Runs inside a peer: reads the active map, walls, doors, players, capture points and voices there; a kill on the room.</summary>
     public static class MatchProbe
     {
-        static Enemy.Enemy[] Players() => Object.FindObjectsOfType<Enemy.Enemy>().Where(e => !Scene.Get<bool>(e, "_isTerpila")).ToArray();
+        static Enemy.Enemy[] Players() => Object.FindObjectsOfType<Enemy.Enemy>().Where(e => !Build.Get<bool>(e, "_isTerpila")).ToArray();
 
         public static string Where() => string.Join(" ", Players().OrderBy(e => e.GetTeam()).Select(e => $"{e.GetTeam()}:{e.transform.position.z:0}"));
 
@@ -18,7 +19,7 @@ namespace Game.Tests
         public static string Map() => string.Join(" ", Object.FindObjectsOfType<LocationCollector>().Where(l => l.gameObject.activeInHierarchy)
             .Select(l => l.transform.parent.name + "/" + l.name)
             .Concat(Object.FindObjectsOfType<BlockingWall>().Where(w => w.gameObject.activeInHierarchy).Select(w => w.name))
-            .Concat(Object.FindObjectsOfType<Door>().Where(d => d.gameObject.activeInHierarchy && Scene.Get<Animator>(d, "_animator").GetBool("isOpen")).Select(d => d.name + ":open")));
+            .Concat(Object.FindObjectsOfType<Door>().Where(d => d.gameObject.activeInHierarchy && Build.Get<Animator>(d, "_animator").GetBool("isOpen")).Select(d => d.name + ":open")));
 
         public static string Points() => string.Join(" ", Object.FindObjectsOfType<CapturePoint>().Where(p => p.gameObject.activeInHierarchy)
             .OrderBy(p => p.name).Select(p => $"{p.name}:{p.ControllingTeam.Value}{(p.IsBlocked.Value ? "!" : "")}:{p._captureProgress.Value:0.0}"));
@@ -29,7 +30,7 @@ namespace Game.Tests
             CapturePoint point = Object.FindObjectsOfType<CapturePoint>().First(p => p.gameObject.activeInHierarchy);
             return string.Join(" ", new[] { "_blueParticles", "_redParticles", "_neutralParticles" }.SelectMany(f =>
             {
-                object set = Scene.Get<object>(point, f);
+                object set = Build.Get<object>(point, f);
                 return set.GetType().GetFields().Where(x => ((ParticleSystem)x.GetValue(set)).isPlaying).Select(x => f + "." + x.Name);
             }));
         }

@@ -1,3 +1,4 @@
+using Example;
 using System.Collections.Generic;
 using General.Interface;
 using MasterServerToolkit.MasterServer;
@@ -27,14 +28,14 @@ namespace Game.Tests
                 .Invoke(Menu.Lobby, new object[] { games });
         }
 
-        public static void SetVersion(string version) => Scene.Set(Menu, "<Version>k__BackingField", version);
+        public static void SetVersion(string version) => Build.Set(Menu, "<Version>k__BackingField", version);
         public static void SetPassword(string password) => Menu.CreateMatch.MatchInfo.Password = password;
 
         public static void SetLastScore(int score) => YG.YG2.saves.PlayerLastScore = score;
-        public static string Music() => System.Math.Round(Scene.Get<AudioSource>(Object.FindObjectOfType<MusicConrtoller>(), "_audioSource").volume, 3).ToString(System.Globalization.CultureInfo.InvariantCulture);
-        public static bool NicknameShown() => Scene.Get<InputField>(Menu.Setting, "_inputFieldNickname").gameObject.activeSelf;
-        public static string ControlImage() => Scene.Get<Image>(Menu.Control, "_controlImageRU").gameObject.activeSelf ? "ru" : "en";
-        public static bool RankPanelShown() => Scene.Get<Canvas>(Menu.PlayerRank, "_PanelInGame").enabled;
+        public static string Music() => System.Math.Round(Build.Get<AudioSource>(Object.FindObjectOfType<MusicConrtoller>(), "_audioSource").volume, 3).ToString(System.Globalization.CultureInfo.InvariantCulture);
+        public static bool NicknameShown() => Build.Get<InputField>(Menu.Setting, "_inputFieldNickname").gameObject.activeSelf;
+        public static string ControlImage() => Build.Get<Image>(Menu.Control, "_controlImageRU").gameObject.activeSelf ? "ru" : "en";
+        public static bool RankPanelShown() => Build.Get<Canvas>(Menu.PlayerRank, "_PanelInGame").enabled;
 
         /// <summary>On the room server: the vote at a match's end starts, or ends on the current map.</summary>
         public static void Vote(bool start)

@@ -64,7 +64,7 @@ namespace Game.Tests
 
         /// <summary>The touch overlay's weapon views: the sprite each shows.</summary>
         public static string WeaponViews() => string.Join(" ", InterfaceManager.Instance.MobileInput.WeaponViewCollector
-            .GetComponentsInChildren<WeaponViewCollector>().Select(c => Scene.Get<UnityEngine.UI.Image>(c, "_image").sprite.name));
+            .GetComponentsInChildren<WeaponViewCollector>().Select(c => Build.Get<UnityEngine.UI.Image>(c, "_image").sprite.name));
 
         /// <summary>A sign's canvas turned to the main camera: the angle between its forward and the way to the camera.</summary>
         public static string Sign()
@@ -117,13 +117,13 @@ namespace Game.Tests
         public static string PlaySound()
         {
             SoundInvoker.Instance.PlaySound(new AudioClip { name = "Click" });
-            return string.Join(" ", Scene.Get<AudioSource>(SoundInvoker.Instance, "_audioSource").played.Where(p => p.clip.name == "Click").Select(p => $"{p.clip.name}:{p.volume:0.00}"));
+            return string.Join(" ", Build.Get<AudioSource>(SoundInvoker.Instance, "_audioSource").played.Where(p => p.clip.name == "Click").Select(p => $"{p.clip.name}:{p.volume:0.00}"));
         }
 
         /// <summary>The clips the local player's sound effects have played, by name, with how many times.</summary>
         public static string Steps()
         {
-            var played = Scene.Get<AudioSource>(Mine<CharacterSoundEffects>(), "_audioSource").played;
+            var played = Build.Get<AudioSource>(Mine<CharacterSoundEffects>(), "_audioSource").played;
             return string.Join(" ", played.GroupBy(p => p.clip.name).Select(g => $"{g.Key}:{g.Count()}"));
         }
 
@@ -142,8 +142,8 @@ namespace Game.Tests
         public static string Skin()
         {
             var skin = Mine<PlayerSkinManager>();
-            Material cached = Scene.Get<Material>(skin, "_characterMaterial");
-            return $"{skin.SelectedSkinIndex} {cached != null && cached == Scene.Get<SkinnedMeshRenderer>(skin, "_characterMeshRenderer").material}";
+            Material cached = Build.Get<Material>(skin, "_characterMaterial");
+            return $"{skin.SelectedSkinIndex} {cached != null && cached == Build.Get<SkinnedMeshRenderer>(skin, "_characterMeshRenderer").material}";
         }
 
         /// <summary>A gizmo drawer with a prefab to draw, and the scene icons switched on for it.</summary>

@@ -1,3 +1,4 @@
+using Example;
 using System.Collections.Generic;
 using System.Linq;
 using Game.Enemy;
@@ -13,7 +14,7 @@ namespace Game.Tests
     {
         static int _shots;
 
-        static Enemy.Enemy[] Players() => Object.FindObjectsOfType<Enemy.Enemy>().Where(e => !Scene.Get<bool>(e, "_isTerpila")).ToArray();
+        static Enemy.Enemy[] Players() => Object.FindObjectsOfType<Enemy.Enemy>().Where(e => !Build.Get<bool>(e, "_isTerpila")).ToArray();
 
         public static void DamagePlayers(int damage)
         {
