@@ -36,9 +36,12 @@ namespace FishNet.Transporting
         static readonly Dictionary<NetworkObject, (Vector3, Quaternion)> SentTransforms = new Dictionary<NetworkObject, (Vector3, Quaternion)>();
 
         /// <summary>Called by the host's loader when the peer starts, with plain .NET delegates into the shared queues.</summary>
-        internal static void Attach(string name, bool server, Action<int, byte[]> send, Func<string, int> findServer, Action<string> log)
+        internal static void Attach(string name, bool server, string address, Action<int, byte[]> send, Func<string, int> findServer,
+            Action<string, int> clientCount, Action<string> log)
         {
             PeerName = name;
+            Address = address;
+            OnClientCount = clientCount;
             IsServerPeer = server;
             _send = send;
             _findServer = findServer;

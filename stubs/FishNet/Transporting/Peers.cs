@@ -119,10 +119,8 @@ namespace FishNet.Transporting
             Action<string> log = line => _peers.Log($"[{Name}] {line}");
             Action<int, byte[]> send = (to, data) => _peers.All[to].Deliver(Id, data);
             Func<string, int> find = _peers.FindServer;
-            Call("Stubs:FishNet.Transporting.Net", "Attach", Name, IsServer, send, find, log);
-            Assembly("Stubs").GetType("FishNet.Transporting.Net").GetField("Address", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, address);
             Action<string, int> count = (a, n) => _peers.ClientCount?.Invoke(a, n);
-            Assembly("Stubs").GetType("FishNet.Transporting.Net").GetField("OnClientCount", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, count);
+            Call("Stubs:FishNet.Transporting.Net", "Attach", Name, IsServer, address, send, find, count, log);
             _receive = Delegate<Action<int, byte[]>>("FishNet.Transporting.Net", "Receive");
             _afterFrame = Delegate<Action>("FishNet.Transporting.Net", "AfterFrame");
             _step = Delegate<Action>("UnityEngine.EngineLoop", "Step");
