@@ -65,7 +65,7 @@ namespace Example
                 .Set("_matchTypes", MatchTypes).Set("_matchMaps", MatchMaps)
                 .Set("_wallLayer", (LayerMask)1).Set("_layerRaycastFirstTeam", (LayerMask)(1 << FirstTeamLayer))
                 .Set("_layerRaycastSecondTeam", (LayerMask)(1 << SecondTeamLayer)).Set("_searchEnemyLayer", (LayerMask)(1 << FirstTeamLayer | 1 << SecondTeamLayer))
-                .Set("_timeDelaySpawnPlayer", 3f)
+                .Set("_timeDelaySpawnPlayer", 6f)
                 .Set("_colorRedTeam", new Color(0.9f, 0.75f, 0.1f)).Set("_colorBlueTeam", new Color(0.2f, 0.45f, 0.95f))
                 .Set("_colorDead", Color.gray).Set("_colorAlive", Color.white)
                 .Set("_effects", effects.Select((e, i) => new GeneralFunc.Constants.EffectDataList()

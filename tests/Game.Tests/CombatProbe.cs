@@ -28,6 +28,11 @@ namespace Game.Tests
         /// <summary>The server's damage with no attacker (as a fall would), to make a player hurt.</summary>
         public static void Hurt(string who, int damage) => Find(who).ApplyDamage(new DamageData(damage, null));
 
+        public static string Playing(string who) => string.Join(",", Find(who).GetComponentsInChildren<ParticleSystem>().Where(p => p.isPlaying).Select(p => p.name));
+
+        /// <summary>Where the scene's orbit camera stands (over a camera point, or behind the player it follows).</summary>
+        public static string Watching() => OrbitalCamera.Instance.transform.position.ToString();
+
         public static bool Shown(string pickup) => GameObject.Find(pickup).transform.Find("Mesh").gameObject.activeSelf;
 
         public static bool CanJump() => Mine().GetComponent<Enemy.StateHandler>().CanJump;

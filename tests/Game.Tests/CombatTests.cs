@@ -18,7 +18,9 @@ namespace Game.Tests
             return s;
         }
 
-        static void Join(Session s, int hero, string team) => s.Run("client 2\nclick _buttonStart\nwait 1\nclick _buttonJoin\nwait 3\n" + Hero(hero, team) + "\nclient 1");
+        static void Join(Session s, int hero, string team) => Join(s, 2, hero, team);
+
+        static void Join(Session s, int client, int hero, string team) => s.Run($"client {client}\nclick _buttonStart\nwait 1\nclick _buttonJoin\nwait 3\n" + Hero(hero, team) + "\nclient 1");
 
         static object On(Session s, int client, string method, params object[] args)
             => (client == 0 ? s.Room : s.Host.Client(client)).Call("Game.Tests:Game.Tests.CombatProbe", method, args);
@@ -178,6 +180,7 @@ namespace Game.Tests
             Assert.Equal(feed[0], feed[1]);
             Assert.Contains("== InterfaceManager/InfoKill\n  " + feed[0].Split('\n')[0].Trim() + "\n  150", log);
             Assert.Contains("[client2] [YG2] An interstitial ad", s.Run("wait 3.5"));
+            s.Run("wait 3");
             Assert.Equal(150, On(s, 0, "Health", "2"));
             Assert.EndsWith(" 24.00)", (string)On(s, 0, "Position", "2"));
         }
@@ -199,19 +202,19 @@ namespace Game.Tests
         [Fact]
         public void PickupsAreTakenOnlyWhenNeededHideAndComeBack()
         {
-            var s = Start(2);
+            var s = Start(1);
             s.Run("key Alpha2\nwait 0.6");
             On(s, 1, "Place", 2f, -21f);
             s.Run("wait 0.2");
             On(s, 1, "Place", -2f, -21f);
             s.Run("wait 0.2");
             Assert.True((bool)On(s, 1, "Shown", "HealthPickup_Blue") && (bool)On(s, 1, "Shown", "AmmoPickup_Blue"));
-            On(s, 0, "Hurt", "1", 60);
+            On(s, 0, "Hurt", "1", 100);
             On(s, 1, "Place", 2f, -24f);
             s.Run("wait 0.2");
             On(s, 1, "Place", 2f, -21f);
             s.Run("wait 0.2");
-            Assert.InRange((int)On(s, 0, "Health", "1"), 90, 92);
+            Assert.InRange((int)On(s, 0, "Health", "1"), 125, 127);
             Assert.False((bool)On(s, 1, "Shown", "HealthPickup_Blue"));
             s.Run("wait 20");
             Assert.True((bool)On(s, 1, "Shown", "HealthPickup_Blue"));
@@ -225,6 +228,89 @@ namespace Game.Tests
             On(s, 0, "Hurt", "1", 100);
             On(s, 1, "Place", -4.5f, -24f);
             Assert.Contains("  150\n  Ping: 40ms\n  30 / 120\n", s.Run("wait 0.3\nscreen"));
+        }
+
+        [Fact]
+        public void TheHeavysMinigunTakesAmmoFromThePickupAndTheCloset()
+        {
+            var s = Start(3);
+            Assert.Matches(@"\n  1[01]\d\n", s.Run(Turn(s, 1, Dummy) + "\nmouse 0 1\nwait 1\nscreen"));
+            On(s, 1, "Place", -2f, -21f);
+            Assert.Contains("\n  120\n", s.Run("wait 0.3\nscreen"));
+            Assert.False((bool)On(s, 1, "Shown", "AmmoPickup_Blue"));
+            Assert.DoesNotContain("\n  120\n", s.Run(Turn(s, 1, Dummy) + "\nmouse 0 1\nwait 1\nscreen"));
+            On(s, 1, "Place", -4.5f, -24f);
+            Assert.Contains("\n  120\n", s.Run("wait 0.3\nscreen"));
+        }
+
+        [Fact]
+        public void ALateJoinerSeesTheRayAndTheFlameStartAndStop()
+        {
+            var s = Start(4);
+            Join(s, 3, "_blue");
+            On(s, 1, "Place", 0f, -21f);
+            On(s, 2, "Place", 3f, -18f);
+            On(s, 0, "Hurt", "2", 100);
+            string log = s.Run("client 3\nclick _buttonStart\nwait 1\nclick _buttonJoin\nwait 3\nclient 1");
+            log += s.Run(Turn(s, 1, "2") + "\nmouse 0 1\nwait 0.5");
+            Assert.Contains("_healingParticle", (string)On(s, 3, "Playing", "1"));
+            log += s.Run("wait 1");
+            Assert.DoesNotContain("_healingParticle", (string)On(s, 3, "Playing", "1"));
+            log += s.Run("client 2\nkey Alpha2\nwait 0.6\nmouse 0 0.5\nwait 0.3");
+            Assert.Equal("_muzzleParticle", On(s, 3, "Playing", "2"));
+            log += s.Run("wait 0.5\nclient 1");
+            Assert.Equal("", On(s, 3, "Playing", "2"));
+            Assert.DoesNotContain("Exception", log);
+        }
+
+        [Fact]
+        public void TheHealingShellHealsATeammateAndAnEnemyHitHealsTheHurtShooter()
+        {
+            var s = Start(4);
+            Join(s, 1, "_blue");
+            On(s, 1, "Place", 5f, -21f);
+            On(s, 2, "Place", 5f, -17f);
+            On(s, 0, "Hurt", "2", 100);
+            On(s, 0, "Hurt", "1", 50);
+            s.Run("wait 0.2");
+            s.Run(Turn(s, 1, "2") + "\nkey Alpha2\nwait 0.6");
+            int before = (int)On(s, 0, "Health", "2");
+            Assert.Equal(new[] { 15 }, Numbers(s.Run("mouse 0\nwait 1")));
+            Assert.All(new[] { 0, 1, 2 }, peer => Assert.InRange((int)On(s, peer, "Health", "2"), before + 15, before + 17));
+            before = (int)On(s, 0, "Health", "1");
+            int hit = Numbers(s.Run(Turn(s, 1, Dummy) + "\nwait 0.5\nmouse 0\nwait 1")).Single();
+            Assert.Equal(1000 - hit, On(s, 0, "Health", Dummy));
+            Assert.InRange((int)On(s, 0, "Health", "1"), before + 15, before + 17);
+        }
+
+        [Fact]
+        public void ADeadPlayerCyclesTheViewThroughTeammatesAndCameraPointsBeforeTheRespawn()
+        {
+            var s = Start(1);
+            Join(s, 1, "_red");
+            Join(s, 3, 1, "_red");
+            s.Run("client 2");
+            On(s, 2, "Place", 2f, -18f);
+            string Shown(string log) => log.Split("== InterfaceManager/InfoKill\n").Last().Split('\n')[0];
+            s.Run("wait 0.2");
+            string killer = Shown(s.Run("client 1\n" + Turn(s, 1, "2") + "\nmouse 0 1.5\nwait 1.5\nclient 2\nscreen"));
+            string teammate = Shown(s.Run("wait 3.2\nscreen"));
+            Assert.NotEqual(killer, teammate);
+            string[] views = Enumerable.Range(0, 3).Select(_ => s.Run("mouse 0\nwait 0.1") + (string)On(s, 2, "Watching")).ToArray();
+            Assert.EndsWith("16.00, -34.47)", views[0]);
+            Assert.EndsWith("16.00, 34.47)", views[1]);
+            Assert.Equal(teammate, Shown(s.Run("screen")));
+            Assert.DoesNotContain("== InterfaceManager/InfoKill", s.Run("wait 3\nscreen\nclient 1"));
+        }
+
+        [Fact]
+        public void TheHealingRayShowsNoAmmoCounterFromTheSpawn()
+        {
+            var s = Start(4);
+            string Hud(string commands) => s.Run(commands + "\nscreen").Split("== InterfaceManager/MainGame").Last().Split("== ")[0];
+            Assert.DoesNotContain(" / ", Hud("wait 0.5"));
+            Assert.Contains("6 / 24", Hud("key Alpha2\nwait 0.6"));
+            Assert.DoesNotContain(" / ", Hud("key Alpha1\nwait 0.6"));
         }
     }
 }

@@ -52,7 +52,7 @@ namespace Game.Tests
             s.Run(Red);
             On(s, 0, "Kill", 2);
             Assert.Contains("1/10\n  0/10", s.Run("wait 0.5\nscreen"));
-            Assert.Contains("0/10\n  1/10", s.Run("client 1\nwait 3.5\nscreen"));
+            Assert.Contains("0/10\n  1/10", s.Run("client 1\nwait 6.5\nscreen"));
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 namespace Game.Tests
@@ -186,6 +187,43 @@ namespace Game.Tests
             Assert.Equal("mine= other= left=Blue", Get(s, 0, "Portraits"));
             Assert.True(int.Parse(Get(s, 0, "Experience")) > 0);
             Assert.DoesNotContain("InterfaceManager/Chat", s.Run("key T\nwait 0.1\nscreen"));
+        }
+
+        [Fact]
+        public void BackToTheTeamScreenThenEitherTeamLeadsToTheHeroScreenAndASpawn()
+        {
+            var s = new Session();
+            s.Run(Session.ToRoom + "\nclick _blue\nwait 0.5\nclick ButtonBackToTeam");
+            Assert.Contains("== InterfaceManager/Character", s.Run("click _blue\nwait 0.5\nscreen"));
+            string log = s.Run("click ButtonBackToTeam\nclick _red\nwait 0.5\nscreen");
+            Assert.Contains("== InterfaceManager/Character", log);
+            log += s.Run("click HeroCard(Clone)/_button\nclick _buttonGo\nwait 1");
+            Assert.Contains("0 owner=True team=Red", Get(s, 0, "Characters"));
+            Assert.DoesNotContain("[Error]", log);
+        }
+
+        [Fact]
+        public void APlayerWhoPicksItsTeamAfterOthersSpawnedShowsTheSameTeamsAsThey()
+        {
+            var s = new Session();
+            s.Run(Session.ToRoom);
+            s.Run("client 2\nclick _buttonStart\nwait 1\nclick _buttonJoin\nwait 3");
+            s.Run("client 3\nclick _buttonStart\nwait 1\nclick _buttonJoin\nwait 3\n" + Session.Spawn.Replace("_blue", "_red"));
+            s.Run("client 1\n" + Session.Spawn + "\nclient 2\n" + Session.Spawn + "\nclient 1");
+            Assert.Equal("mine=Soldier,Soldier other=enemy left=Blue", Get(s, 2, "Portraits"));
+            string Rows(int peer) => string.Join(" | ", Get(s, peer, "Rows").Split(" | ").Select(side => string.Join(", ", side.Split(", ").OrderBy(r => r))));
+            Assert.Equal(Rows(0), Rows(2));
+        }
+
+        [Fact]
+        public void MouseSensitivityScalesTheLook()
+        {
+            var s = Two();
+            s.Run("client 2\nkey Period\nwait 0.1\nslide _sensitivitySlider 2\nclick Setting/_buttonBack\nwait 0.1\nclient 1");
+            float Yaw(int peer) => float.Parse(System.Text.RegularExpressions.Regex.Match(Get(s, peer, "Motion"), @"yaw=(\d+)").Groups[1].Value);
+            float[] before = { Yaw(0), Yaw(2) };
+            s.Run("axis Mouse X 10\nwait 0.1\nclient 2\naxis Mouse X 10\nwait 0.1\nclient 1");
+            Assert.Equal(new[] { 20f, 40f }, new[] { Yaw(0) - before[0], Yaw(2) - before[1] });
         }
     }
 }

@@ -67,6 +67,11 @@ namespace Game.Enemy
                 Weapon[] existingWeapons = transform.root.GetComponentsInChildren<Weapon>();
                 if (existingWeapons.Length > 0 && existingWeapons[0].transform.parent == _parentSetWeapon.transform)
                 {
+                    // A late joiner finds the weapons already placed: initialise them as ObserversRpc_SetWeapon does
+                    foreach (Weapon existingWeapon in transform.root.GetComponentsInChildren<Weapon>(true))
+                    {
+                        existingWeapon.Init(_characterInfo.Value, _enemy, _muzzleAudio);
+                    }
                     return;
                 }
 
@@ -857,7 +862,7 @@ namespace Game.Enemy
 
                 if (weaponShooting is RaycastGun_NoAmmo)
                 {
-                    continue;
+                    return false;
                 }
 
                 if (weaponShooting == null)

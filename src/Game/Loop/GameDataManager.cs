@@ -100,6 +100,12 @@ Debug.Log($"Синяя команда: {teamCounts[TeamType.Blue]}, Красна
             var interfaceManager = InterfaceManager.Instance;
             var interfaceManager2 = InterfaceManager.Instance;
 
+            // A client with no team yet gets every player from Observer_SendExistingPlayerToNewPlayer once it spawns
+            if (interfaceManager != null && interfaceManager.Character.Info.TeamType == TeamType.None)
+            {
+                return;
+            }
+
             if (interfaceManager != null)
             {
                 interfaceManager.PlayerView.SpawnPlayerView(connection, data.IndexCharacter, teamType);
@@ -146,6 +152,11 @@ Debug.Log($"Синяя команда: {teamCounts[TeamType.Blue]}, Красна
         [ObserversRpc(ExcludeServer = true)]
         private void Observer_SendExistingPlayerToNewPlayer(NetworkConnection targetConnection, NetworkConnection existingPlayerConnection, GamePlayerData data, TeamType teamType)
         {
+            if (targetConnection != InstanceFinder.ClientManager.Connection)
+            {
+                return;
+            }
+
             var interfaceManager = InterfaceManager.Instance;
             if (interfaceManager != null)
             {

@@ -115,7 +115,7 @@ namespace General.Interface
 
         private void OnBlueClick()
         {
-            TeamType currentTeam = InterfaceManager.Instance.Character.Info.TeamType;
+            TeamType currentTeam = IsInPlay() ? InterfaceManager.Instance.Character.Info.TeamType : TeamType.None;
 
             switch (currentTeam)
             {
@@ -138,7 +138,7 @@ namespace General.Interface
 
         private void OnRedClick()
         {
-            TeamType currentTeam = InterfaceManager.Instance.Character.Info.TeamType;
+            TeamType currentTeam = IsInPlay() ? InterfaceManager.Instance.Character.Info.TeamType : TeamType.None;
 
             switch (currentTeam)
             {
@@ -159,6 +159,13 @@ namespace General.Interface
             }
         }
         
+        /// <summary>
+        /// The server holds this client's player data from its first spawn on; before that a pick goes on to the
+        /// hero screen as the first one did.
+        /// </summary>
+        private static bool IsInPlay() => GameDataManager.Instance != null
+            && GameDataManager.Instance.ConstainsConnection(InstanceFinder.ClientManager.Connection) != null;
+
         /// <summary>
         /// Opens the hero screen, whose OnEnable resets TeamType to None right after it was set
         /// here.

@@ -32,6 +32,8 @@ namespace FishNet.Transporting
         internal static readonly Dictionary<int, NetworkConnection> Connections = new Dictionary<int, NetworkConnection>();
         internal static readonly HashSet<int> Ready = new HashSet<int>();
         static readonly List<NetworkObject> PendingScene = new List<NetworkObject>();
+        /// <summary>Objects spawned by a run of spawn messages: as FishNet starts a packet's objects once all of them exist, they start when the run ends.</summary>
+        static readonly List<(NetworkObject nob, List<Object.Synchronizing.SyncBase> changed)> Starting = new List<(NetworkObject, List<Object.Synchronizing.SyncBase>)>();
         static readonly Dictionary<(int, string), byte[]> Buffered = new Dictionary<(int, string), byte[]>();
         static readonly Dictionary<NetworkObject, (Vector3, Quaternion)> SentTransforms = new Dictionary<NetworkObject, (Vector3, Quaternion)>();
 
@@ -305,7 +307,11 @@ namespace FishNet.Transporting
             try
             {
                 if (ServerStarted) ServerReceive(fromPeer, kind, r);
-                else ClientReceive(kind, r);
+                else
+                {
+                    if (kind != Msg.Spawn) Delivered();
+                    ClientReceive(kind, r);
+                }
             }
             catch (Exception e)
             {
@@ -473,9 +479,21 @@ namespace FishNet.Transporting
             foreach (NetworkBehaviour nb in nob.behaviours)
                 foreach (var sync in nb.syncTypes)
                     if (sync.ReadFull(r)) changed.Add(sync);
-            nob.clientInitialized = true;
-            nob.StartCallbacks(false);
-            foreach (var sync in changed) sync.InvokeInitial();
+            Starting.Add((nob, changed));
+        }
+
+        /// <summary>Starts the objects of the spawn messages received so far (called before other messages and once a frame's are delivered).</summary>
+        internal static void Delivered()
+        {
+            var starting = Starting.ToArray();
+            Starting.Clear();
+            foreach (var (nob, changed) in starting)
+            {
+                if (!nob) continue;
+                nob.clientInitialized = true;
+                nob.StartCallbacks(false);
+                foreach (var sync in changed) sync.InvokeInitial();
+            }
         }
 
         static void ReceiveRpc(Reader r, NetworkConnection caller)

@@ -74,7 +74,7 @@ namespace FishNet.Transporting
         readonly Context _context;
         readonly List<(int from, byte[] data)> _inbox = new List<(int, byte[])>();
         Action<int, byte[]> _receive;
-        Action _step, _afterFrame;
+        Action _step, _afterFrame, _delivered;
 
         public readonly int Id;
         public readonly string Name;
@@ -123,6 +123,7 @@ namespace FishNet.Transporting
             Call("Stubs:FishNet.Transporting.Net", "Attach", Name, IsServer, address, send, find, count, log);
             _receive = Delegate<Action<int, byte[]>>("FishNet.Transporting.Net", "Receive");
             _afterFrame = Delegate<Action>("FishNet.Transporting.Net", "AfterFrame");
+            _delivered = Delegate<Action>("FishNet.Transporting.Net", "Delivered");
             _step = Delegate<Action>("UnityEngine.EngineLoop", "Step");
             Call("Stubs:UnityEngine.EngineLoop", "Start", new object[] { new[] { Assembly("Stubs"), Assembly("Game") } });
         }
@@ -137,6 +138,7 @@ namespace FishNet.Transporting
             var messages = _inbox.ToArray();
             _inbox.Clear();
             foreach (var (from, data) in messages) _receive(from, data);
+            _delivered();
             _step();
             _afterFrame();
         }

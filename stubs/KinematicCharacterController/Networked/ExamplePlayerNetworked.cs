@@ -1,6 +1,6 @@
 // Stand-in for Kinematic Character Controller, networked (KinematicCharacterControllerNetworked.Examples): the owner's
 // player, which puts its camera on the character and feeds it the device's move, look and jump input, as far as the game's
-// state handler lets it move, turn and jump.
+// state handler lets it move, turn and jump. The look is scaled by the mouse sensitivity the game's settings save (YG2.saves).
 using System;
 using KinematicCharacterController;
 using KinematicCharacterController.Examples;
@@ -49,7 +49,7 @@ namespace KinematicCharacterControllerNetworked.Examples
         void LateUpdate()
         {
             if (!_camera || !Can("CanRotate")) return;
-            float sensitivity = _inScope ? ScopeLookSensitivity : LookSensitivity;
+            float sensitivity = (_inScope ? ScopeLookSensitivity : LookSensitivity) * YG.YG2.saves.mouseSensitivity;
             KinematicCharacterMotor motor = Character.Motor;
             motor.RotateCharacter(motor.transform.rotation * Quaternion.Euler(0f, Axis("Mouse X") * sensitivity, 0f));
             _pitch = Mathf.Clamp(_pitch - Axis("Mouse Y") * sensitivity, -MaxPitch, MaxPitch);

@@ -64,6 +64,10 @@ namespace Game.Weapons.Projectile
                         _enemy.AddHealth(_healing, false);
                     }
                 }
+                else
+                {
+                    enemy.AddHealth(_healing, false);
+                }
             }
         }
 

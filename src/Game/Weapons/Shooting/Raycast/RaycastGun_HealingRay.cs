@@ -220,6 +220,12 @@ namespace Game.Weapons.Shooting.Raycast
             InterfaceManager.Instance?.MainGame.Ammo.Set();
         }
 
+        // The ray uses no ammo: its counter stays hidden from the spawn on
+        public override void UpdateAmmoUi()
+        {
+            UseAmmo();
+        }
+
         public override void EndAttack()
         {
             _enemyMember = null;
