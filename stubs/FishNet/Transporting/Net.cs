@@ -490,9 +490,17 @@ namespace FishNet.Transporting
             foreach (var (nob, changed) in starting)
             {
                 if (!nob) continue;
-                nob.clientInitialized = true;
-                nob.StartCallbacks(false);
-                foreach (var sync in changed) sync.InvokeInitial();
+                // The game's start callbacks throw into the log, as they did inside Receive, and the others still start.
+                try
+                {
+                    nob.clientInitialized = true;
+                    nob.StartCallbacks(false);
+                    foreach (var sync in changed) sync.InvokeInitial();
+                }
+                catch (Exception e)
+                {
+                    UnityEngine.Debug.LogException(e);
+                }
             }
         }
 
