@@ -262,7 +262,7 @@ namespace Game.Enemy
             Observer_OnHealthChange(maxVal);
         }
         
-        [ServerRpc(RequireOwnership = false)]
+        [ServerRpc]
         public void Server_ChangeHealth(int health, bool addExtraHealth)
         {
             int val = CurrentHealth.Value + health;
@@ -336,7 +336,6 @@ namespace Game.Enemy
                 
                 IsDead.Value = true;
                 
-                OnEnemyDeathEvent?.Invoke(true);
                 Observer_OnDeathChange(true, damageData.EnemyObject);
             }
             else
@@ -437,7 +436,6 @@ namespace Game.Enemy
             CurrentHealth.Value = _maxHealth.Value;
             
             Observer_OnHealthChange(CurrentHealth.Value);
-            OnEnemyDeathEvent?.Invoke(false);
             Observer_OnDeathChange(false, null);
         }
 

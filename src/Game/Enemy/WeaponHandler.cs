@@ -6,6 +6,7 @@ using FishNet.Connection;
 using FishNet.Managing.Timing;
 using FishNet.Object;
 using FishNet.Object.Synchronizing;
+using Game.Loop;
 using Game.Weapons;
 using Game.Weapons.Shooting;
 using Game.Weapons.Shooting.Raycast;
@@ -97,7 +98,7 @@ namespace Game.Enemy
                 SetWeapon(_weaponGroupConfig.Weapons); //set weapon in arm
 
 
-                Server_SwitchWeapon(GetWeaponObject(), FIRST_ENABLE_WEAPON_INDEX, Vector3.zero, Vector3.zero, base.Owner);
+                Server_SwitchWeapon(GetWeaponObject(), FIRST_ENABLE_WEAPON_INDEX, Vector3.zero, Vector3.zero);
 
                 if (!_isInit)
                 {
@@ -169,12 +170,12 @@ namespace Game.Enemy
 
         private void OnRightMouseDown()
         {
-            _weapon[_currentIndexWeapon.Value].RightMouseDown();
+            _weapon[_currentIndexWeapon.Value]?.RightMouseDown();
         }
 
         private void OnRightMouseUp()
         {
-            _weapon[_currentIndexWeapon.Value].RightMouseUp();
+            _weapon[_currentIndexWeapon.Value]?.RightMouseUp();
         }
 
         private void OnMobileScopeToggle()
@@ -217,11 +218,18 @@ namespace Game.Enemy
             return true;
         }
 
+        // FishNet fills conn with the caller; a slot the client names that isn't this handler's own weapon is dropped
         [ServerRpc]
-        private void Server_SwitchWeapon(GameObject[] weapons, int newIndex, Vector3 offsetPosition, Vector3 offsetRotation, NetworkConnection conn)
+        private void Server_SwitchWeapon(GameObject[] weapons, int newIndex, Vector3 offsetPosition, Vector3 offsetRotation, NetworkConnection conn = null)
         {
             if (weapons == null || weapons.Length == 0) return;
             if (newIndex < 0 || newIndex >= weapons.Length || newIndex >= _weapon.Length) return;
+
+            GameObject[] ownWeapons = GetWeaponObject();
+            for (int i = 0; i < weapons.Length; i++)
+            {
+                if (i >= ownWeapons.Length || weapons[i] != ownWeapons[i]) weapons[i] = null;
+            }
 
             foreach (var weapon in weapons)
             {
@@ -414,7 +422,7 @@ namespace Game.Enemy
             WeaponGroupConfig.WeaponList weaponList = _weaponGroupConfig.Weapons[newIndex];
             allWeapons[newIndex].GetComponent<Weapon>().SetCanAttack(true);
 
-            Server_SwitchWeapon(allWeapons, newIndex, weaponList.OffsetPosition, weaponList.OffsetRotation, base.Owner);
+            Server_SwitchWeapon(allWeapons, newIndex, weaponList.OffsetPosition, weaponList.OffsetRotation);
         }
 
         private void SwitchWeaponNext()
@@ -442,7 +450,7 @@ namespace Game.Enemy
                 allWeapons[newIndex].GetComponent<Weapon>().SetCanAttack(true);
             }
 
-            Server_SwitchWeapon(allWeapons, newIndex, weaponList.OffsetPosition, weaponList.OffsetRotation, base.Owner);
+            Server_SwitchWeapon(allWeapons, newIndex, weaponList.OffsetPosition, weaponList.OffsetRotation);
         }
 
         // Switch weapon and disable other weapons
@@ -499,7 +507,7 @@ namespace Game.Enemy
                 weaponsObj[newIndex].GetComponent<Weapon>().SetCanAttack(true);
             }
 
-            Server_SwitchWeapon(weaponsObj, newIndex, weaponList.OffsetPosition, weaponList.OffsetRotation, base.Owner);
+            Server_SwitchWeapon(weaponsObj, newIndex, weaponList.OffsetPosition, weaponList.OffsetRotation);
         }
 
         private GameObject[] GetWeaponObject()
@@ -607,16 +615,21 @@ namespace Game.Enemy
                 {
                     if (weapons[i] == null) continue;
 
-                    Server_SpawnWeapon(weapons[i].Weapon.gameObject, i, base.Owner, weapons[i].OffsetPosition, weapons[i].OffsetRotation);
+                    Server_SpawnWeapon(i);
                 }
             }
 
         }
 
-        // Spawn weapon
+        // Spawn weapon: the server takes it and its offsets from its own copy of the owner's hero config; FishNet fills conn with the caller
         [ServerRpc]
-        private void Server_SpawnWeapon(GameObject weapon, int index, NetworkConnection conn, Vector3 offsetPosition, Vector3 offsetRotation)
+        private void Server_SpawnWeapon(int index, NetworkConnection conn = null)
         {
+            WeaponGroupConfig.WeaponList weaponList = GeneralFunc.Instance.Hero.Configs[GameDataManager.Instance.ConstainsConnection(conn).IndexCharacter].WeaponConfig.Weapons[index];
+            GameObject weapon = weaponList.Weapon.gameObject;
+            Vector3 offsetPosition = weaponList.OffsetPosition;
+            Vector3 offsetRotation = weaponList.OffsetRotation;
+
             if (weapon == null)
             {
                 Debug.LogError("Server_SpawnWeapon: weapon is null");
@@ -650,6 +663,7 @@ namespace Game.Enemy
                 if (nob.TryGetComponent<Weapon>(out var scrWeapon))
                 {
                     scrWeapon.Init(_characterInfo.Value, _enemy, _muzzleAudio);
+                    _weapon[index] = scrWeapon;
                 }
 
                 if (nob.TryGetComponent<WeaponShooting>(out var scrWeaponShooting))

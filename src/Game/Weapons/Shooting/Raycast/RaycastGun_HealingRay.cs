@@ -240,13 +240,23 @@ namespace Game.Weapons.Shooting.Raycast
             {
                 if (base.IsOwner)
                 {
-                    _enemyMember.Server_ChangeHealth(_healingValue, true);
+                    Server_Heal(_enemyMember);
                 }
 
                 if (base.IsOwner)
                 {
                     GeneralFunc.Instance.SpawnHealthNumber(_enemyMember.transform.position, _healingValue);
                 }
+            }
+        }
+
+        // The server heals by its own copy of the ray's value
+        [ServerRpc]
+        private void Server_Heal(Enemy.Enemy target)
+        {
+            if (target != null)
+            {
+                target.AddHealth(_healingValue, true);
             }
         }
 
