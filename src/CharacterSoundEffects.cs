@@ -44,8 +44,8 @@ public class CharacterSoundEffects : MonoBehaviour
 
     private void Start()
     {
-        // The source volume is set once; per-shot volumes are passed to PlayOneShot.
-        _audioSource.volume = _defaultRunVolume;
+        // The source volume is set once to full, as PlayOneShot scales by it; per-shot volumes are passed to PlayOneShot.
+        _audioSource.volume = 1f;
         _interfaceManager = General.Interface.InterfaceManager.Instance;
 
         if (_characterController != null)

@@ -16,20 +16,18 @@ public class Effect : ITimer
     public EffectType Type => _type;
     public float Duration { get; private set; }
     public int Value { get; private set; }
-    public EffectData Data { get; private set; }
+    /// <summary>
+    /// Looked up from _type when read, so a subclass constructor that sets _type is seen.
+    /// </summary>
+    public EffectData Data => General.GeneralFunc.Instance.Const.Effects.Find(x => x.EffectType == _type)?.EffectData;
 
     public float DurationCurrent { get; private set; }
 
     public event Action<Effect> OnTickEvent;
     public event Action<Effect> OnEndEvent;
 
-    /// <summary>
-    /// Data is looked up from _type, which still holds its serialized value here; a subclass
-    /// constructor that sets _type runs afterwards.
-    /// </summary>
     public Effect(int value, float duration)
     {
-        Data = General.GeneralFunc.Instance.Const.Effects.Find(x => x.EffectType == _type)?.EffectData;
         Value = value;
         Duration = duration;
         DurationCurrent = Duration;
@@ -37,7 +35,6 @@ public class Effect : ITimer
 
     public Effect(int value, float duration, NetworkObject enemyWhoInvoke)
     {
-        Data = General.GeneralFunc.Instance.Const.Effects.Find(x => x.EffectType == _type)?.EffectData;
         Value = value;
         Duration = duration;
         DurationCurrent = Duration;

@@ -69,7 +69,10 @@ namespace Game.Enemy.Effects
         public void Init(IEnemy enemy)
         {
             _enemy = enemy;
-            _tickCorutine = StartCoroutine(TickCorutine());
+            if (_tickCorutine == null)
+            {
+                _tickCorutine = StartCoroutine(TickCorutine());
+            }
         }
 
         /// <summary>
@@ -124,7 +127,7 @@ namespace Game.Enemy.Effects
                     {
                         // Only damaging effects on an Enemy get the end subscription and the
                         // enable broadcast; other effects are added silently.
-                        effect.Main.OnEndEvent += (effectParam) => OnEffectEnd(effect);
+                        effect.Main.OnEndEvent += OnEffectEnd;
                         Observer_OnEffectStateChange(effect.Main.Type, true);
                     }
                 }
@@ -141,7 +144,7 @@ namespace Game.Enemy.Effects
                 var currentEffect = EffectsList[i];
                 if (currentEffect.Main != null && currentEffect.Main.Type == effectType.Main.Type)
                 {
-                    currentEffect.Main.OnEndEvent -= (effectParam) => OnEffectEnd(currentEffect);
+                    currentEffect.Main.OnEndEvent -= OnEffectEnd;
                     EffectsList.RemoveAt(i);
                 }
             }
@@ -162,6 +165,9 @@ namespace Game.Enemy.Effects
                 effect.Main.Tick(_tickTime);
             }
         }
+
+        // The end subscription's handler, one delegate so ReleaseAllEffectsOfType can remove it
+        private void OnEffectEnd(Effect effect) => OnEffectEnd(new EffectInfo(effect, null));
 
         /// <summary>
         /// Clears the type from the list before broadcasting the disable.
