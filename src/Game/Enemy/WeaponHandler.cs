@@ -888,6 +888,12 @@ namespace Game.Enemy
                 return;
             }
 
+            // The server's copy of each weapon, which its reloads count from, takes the ammo too
+            foreach (WeaponShooting weaponShooting in transform.root.GetComponentsInChildren<WeaponShooting>(true))
+            {
+                weaponShooting.AddAmmo(ammoPersent, false);
+            }
+
             Target_AddAmmo(conn, ammoPersent);
         }
 

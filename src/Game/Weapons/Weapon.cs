@@ -163,12 +163,22 @@ namespace Game.Weapons
         [ServerRpc]
         protected virtual void Server_Attack(PreciseTick pt, Vector3 position, Vector3 forward, int damage)
         {
+            // The damage stays within the server's own copy of the weapon's range
+            Vector2Int range = GetDamageRange();
+            damage = Mathf.Clamp(damage, Mathf.Min(range.x, range.y), Mathf.Max(range.x, range.y));
+
             if (!IsOwner)
             {
                 Fire(pt, damage, position, forward);
             }
             ObserversFire(damage, position, forward);
             
+        }
+
+        /// <summary>The damage one call of Server_Attack may deal.</summary>
+        protected virtual Vector2Int GetDamageRange()
+        {
+            return _damage;
         }
 
         [ObserversRpc(ExcludeServer = true)]
@@ -336,7 +346,7 @@ namespace Game.Weapons
                     Vector3 normal = hit.normal;
 
                     // Position
-                    Vector3 position = hit.point + hit.transform.forward * 0.01f;
+                    Vector3 position = hit.point + normal * 0.01f;
 
                     Server_SpawnDecal(position, normal);
                 }
@@ -353,7 +363,7 @@ namespace Game.Weapons
             Observers_SpawnDecal(position, normal);
         }
 
-        [ObserversRpc(RunLocally = true, ExcludeServer = true)]
+        [ObserversRpc(ExcludeServer = true)]
         private void Observers_SpawnDecal(Vector3 position, Vector3 normal)
         {
             ObjectPool.Instance.Get(_particleConfig.HitDecal.gameObject, position, Quaternion.LookRotation(normal));

@@ -35,7 +35,7 @@ namespace Game.Weapons.Projectile
                     _networkAnimator.SetTrigger("Fire");
                 }
 
-                int damage = UnityEngine.Random.Range(_damage.x, _damage.y);
+                int damage = UnityEngine.Random.Range(_damage.x, _damage.y + 1); // the integer Range leaves out its top value
 
                 SpawnProjectile(position, direction, 0f, damage);
 
@@ -74,6 +74,7 @@ namespace Game.Weapons.Projectile
             }
 
             SpawnProjectile(position, direction, passedTime, damage);
+            UseServerAmmo();
 
             ObserversFire(position, direction, tick, damage);
         }

@@ -1,3 +1,4 @@
+using FishNet.Managing.Timing;
 using FishNet.Object;
 using FishNet.Transporting;
 using General;
@@ -34,6 +35,8 @@ namespace Game.Weapons.Shooting
         protected Interface_Ammo _ammoInterface;
         
         protected Transform _targetMuzzle;
+
+        private int _serverPellets;
         
         private void OnEnable()
         {
@@ -97,7 +100,7 @@ namespace Game.Weapons.Shooting
 
                 OnSpawnMuzzleParticle();
                 
-                var damageValues = Random.Range(_damage.x, _damage.y);
+                var damageValues = Random.Range(_damage.x, _damage.y + 1); // the integer Range leaves out its top value
 
                 var damageValue = damageValues / _shotCount;
 
@@ -112,6 +115,11 @@ namespace Game.Weapons.Shooting
 
                 _nextFireTime = Time.time + _fireRate;
             }
+        }
+
+        protected override Vector2Int GetDamageRange()
+        {
+            return new Vector2Int(_damage.x / _shotCount, _damage.y / _shotCount);
         }
 
         public virtual bool NeedReload()
@@ -148,6 +156,21 @@ namespace Game.Weapons.Shooting
             UpdateAmmoUi();
         }
 
+        protected override void Fire(PreciseTick pt, int damage, Vector3 position = default, Vector3 forward = default)
+        {
+            base.Fire(pt, damage, position, forward);
+            UseServerAmmo();
+        }
+
+        // The server's copy of the clip uses the ammo of each shot it is sent (once for all of a shot's pellets); its reload counts from it
+        protected void UseServerAmmo()
+        {
+            if (IsServerInitialized && !IsOwner && ++_serverPellets % _shotCount == 0)
+            {
+                CurrentClip = Mathf.Clamp(CurrentClip - _ammoPerShot, 0, _clipSize);
+            }
+        }
+
         public virtual void PrepareReload()
         {
             if (IsReloading)
@@ -164,19 +187,20 @@ namespace Game.Weapons.Shooting
                 _networkAnimator.SetTrigger("Reload");
             }
             
-            Server_Reload(CurrentClip, CurrentAmmo);
+            Server_Reload();
         }
         
+        // The server reloads from its own copy of the clip and the reserve
         [ServerRpc]
-        private void Server_Reload(int currentClip, int currentAmmo)
+        private void Server_Reload()
         {   
             IsReloading = true;
           
-            var clipLeft = Mathf.Min(_maxReloadAmount, _clipSize - currentClip);
-            var amount = Mathf.Min(clipLeft, currentAmmo);
+            var clipLeft = Mathf.Min(_maxReloadAmount, _clipSize - CurrentClip);
+            var amount = Mathf.Min(clipLeft, CurrentAmmo);
             
-            var newCurrentClip = currentClip + amount;
-            var newCurrentAmmo = currentAmmo - amount;
+            var newCurrentClip = CurrentClip + amount;
+            var newCurrentAmmo = CurrentAmmo - amount;
 
             Observers_Reload(newCurrentClip, newCurrentAmmo);
         }

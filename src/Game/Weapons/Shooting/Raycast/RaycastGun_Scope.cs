@@ -235,6 +235,12 @@ namespace Game.Weapons.Shooting.Raycast
             return Mathf.RoundToInt(calculatedDamage);
         }
 
+        // A shot's damage comes from the charge, between the minimum and the maximum
+        protected override Vector2Int GetDamageRange()
+        {
+            return new Vector2Int(_minDamage / _shotCount, _maxDamage / _shotCount);
+        }
+
         // PerfomeAttack для обработки урона с учетом ПСО
         public override void PerfomeAttack()
         {
