@@ -32,7 +32,7 @@ namespace Game.Weapons.Melee
                     int layer = 1 << (_characterInfo.Value.TeamType == TeamType.Blue ? 13 : 12);
                     bool enemyFinded = _overlapSettings.TryFindEnemy((LayerMask)layer);
 
-                    int damage = UnityEngine.Random.Range(_damage.x, _damage.y);
+                    int damage = UnityEngine.Random.Range(_damage.x, _damage.y + 1); // the integer Range leaves out its top value
 
                     PlayFireAudio();
                     if (enemyFinded)

@@ -47,7 +47,7 @@ namespace Game.Weapons.Projectile
             _enemy = enemy;
             gameObject.layer = layer;
             _ignoreCollider = ignoreCollider;
-            Physics.IgnoreCollision(_ignoreCollider, GetComponent<Collider>(), true);
+            AddIgnoredCollider(_ignoreCollider);
 
             // Инициализация дуговой траектории
             if (_useArcTrajectory)
@@ -71,6 +71,7 @@ namespace Game.Weapons.Projectile
 
         private void OnDisable()
         {
+            ClearAllIgnoredCollisions();
         }
 
         private void ClearAllIgnoredCollisions()
@@ -144,9 +145,9 @@ namespace Game.Weapons.Projectile
 
             Vector3 newPosition = _initialPosition + new Vector3(horizontalMovement.x, verticalMovement, horizontalMovement.z);
 
-            transform.position = newPosition;
-
             _direction = (newPosition - transform.position).normalized;
+
+            transform.position = newPosition;
         }
 
         private void OnCollisionEnter(Collision collision)

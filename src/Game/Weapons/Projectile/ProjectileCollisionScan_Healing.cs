@@ -30,7 +30,8 @@ namespace Game.Weapons.Projectile
                     {
                         GeneralFunc.Instance.SpawnNumber(transform.position, _damage);
 
-                        if (_enemy.GetCurrentHealth() < _enemy.GetMaxHealth())
+                        // A host's server part below heals the shooter
+                        if (!InstanceFinder.IsServerStarted && _enemy.GetCurrentHealth() < _enemy.GetMaxHealth())
                         {
                             _enemy.AddHealth(_healing, false);
                         }

@@ -1,6 +1,7 @@
 using Game.Enemy;
 using General;
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Game.Weapons.Projectile
@@ -19,6 +20,8 @@ namespace Game.Weapons.Projectile
         protected override RaycastHit OnNeedCast(Vector3 position, Ray ray)
         {
             _hitsCount = Physics.RaycastNonAlloc(ray, _hitsColliders, Mathf.Infinity, GetLayerMask(), QueryTriggerInteraction.Ignore);
+            // The hits come in no order: the nearest that is not the shooter's own is the aim
+            Array.Sort(_hitsColliders, 0, _hitsCount, Comparer<RaycastHit>.Create((a, b) => a.distance.CompareTo(b.distance)));
 
             if (_hitsCount > 0)
             {
@@ -36,7 +39,7 @@ namespace Game.Weapons.Projectile
 
                         return _hitsColliders[i];
                     }
-                    else if (i == _hitsCount - 1)
+                    else
                     {
                         return _hitsColliders[i];
                     }

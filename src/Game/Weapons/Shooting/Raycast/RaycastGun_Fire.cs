@@ -75,11 +75,6 @@ namespace Game.Weapons.Shooting.Raycast
 
         public override bool CanAttack()
         {
-            bool result = !IsReloading
-            && Time.time >= _nextFireTime
-            && _canAttack
-            && _canUseWeapon;
-
             //Если патроны закончились, то нужно остановить стрельбу
             if (CurrentAmmo <= 0)
             {
@@ -90,6 +85,11 @@ namespace Game.Weapons.Shooting.Raycast
             {
                 _canAttack = true;
             }
+
+            bool result = !IsReloading
+            && Time.time >= _nextFireTime
+            && _canAttack
+            && _canUseWeapon;
 
             return result;
         }

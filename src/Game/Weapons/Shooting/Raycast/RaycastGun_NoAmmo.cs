@@ -33,8 +33,6 @@ namespace Game.Weapons.Shooting.Raycast
 
         public override bool CanAttack()
         {
-            var result = !IsReloading && Time.time >= _nextFireTime && _canAttack && _canUseWeapon;
-
             if (CurrentAmmo <= 0)
             {
                 _canAttack = false;
@@ -43,6 +41,8 @@ namespace Game.Weapons.Shooting.Raycast
             {
                 _canAttack = true;
             }
+
+            var result = !IsReloading && Time.time >= _nextFireTime && _canAttack && _canUseWeapon;
 
             return result;
         }
