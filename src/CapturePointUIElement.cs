@@ -233,7 +233,7 @@ public class CapturePointUIElement : MonoBehaviour
         // Stopping running tweens first keeps a new pulse from stacking on an unfinished one.
         transform.DOKill(false);
 
-        var seq = DOTween.Sequence();
+        var seq = DOTween.Sequence().SetTarget(transform);
         // Pulse: 1.3x, back to 1, 1.1x, back to 1, about 0.55 seconds in all.
         seq.Append(transform.DOScale(Vector3.one * 1.3f, 0.2f).SetEase(Ease.OutBack));
         seq.Append(transform.DOScale(Vector3.one, 0.15f).SetEase(Ease.InOutQuad));

@@ -22,7 +22,7 @@ public class Interface_Mode_CaptureThePoint : Interface_Mode_PointsBase
     public override void OnStartClient()
     {
         // The canvas shows only when the current map's match type is point capture.
-        bool state = GameLoopManager.Instance.GetCurrentMapInfo().MatchTypeInfo == MatchType.PointCapture;
+        bool state = GameLoopManager.Instance.GetCurrentMapInfo()?.MatchTypeInfo == MatchType.PointCapture;
         _canvas.enabled = state;
     }
 
@@ -37,8 +37,8 @@ public class Interface_Mode_CaptureThePoint : Interface_Mode_PointsBase
     }
 
     /// <summary>
-    /// Indicators are added until there are as many as infos but never removed, so a shorter info
-    /// list would run the loop past its end.
+    /// Indicators are added until there are as many as infos but never removed; only those with an
+    /// info are updated.
     /// </summary>
     public void UpdateCapturePointsUIFromInfo(List<CapturePointInfo> capturePointInfos)
     {
@@ -50,7 +50,7 @@ public class Interface_Mode_CaptureThePoint : Interface_Mode_PointsBase
 
   
 
-        for (int i = 0; i < _capturePointUIs.Count; ++i)
+        for (int i = 0; i < capturePointInfos.Count; ++i)
         {
             if (_capturePointUIs[i] != null)
                 UpdateCapturePointUIFromInfo(_capturePointUIs[i], capturePointInfos[i]);

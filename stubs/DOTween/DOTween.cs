@@ -70,6 +70,12 @@ namespace DG.Tweening
             return t;
         }
 
+        public static T SetTarget<T>(this T t, object target) where T : Tween
+        {
+            t.target = (Object)target;
+            return t;
+        }
+
         public static T OnComplete<T>(this T t, Action action) where T : Tween
         {
             t.onComplete = action;

@@ -142,7 +142,7 @@ namespace DG.Tweening
             return this;
         }
 
-        internal override bool Targets(Object o) => _items.Exists(i => i.tween.Targets(o));
+        internal override bool Targets(Object o) => base.Targets(o) || _items.Exists(i => i.tween.Targets(o));
 
         internal override void Render(float time)
         {

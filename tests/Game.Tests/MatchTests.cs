@@ -99,6 +99,16 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APlayerJoiningDuringTheVoteAfterAPointCaptureMatchGetsNoErrorFromThePointScreen()
+        {
+            var s = Match(1, map: 2);
+            On(s, 0, "EndMatch");
+            string joined = s.Run("client 2\nclick _buttonStart\nwait 1\nclick _buttonJoin\nwait 3");
+            Assert.DoesNotContain("Exception", joined);
+            Assert.NotEmpty(On(s, 2, "Vote"));
+        }
+
+        [Fact]
         public void CapturedAndLostPointsSpeakToEachTeamInItsLanguageAndShowTheOwnersColour()
         {
             var s = Match(2, "lang ru\n");

@@ -130,7 +130,7 @@ namespace Game.Loop
         {
             ControllingTeam.Value = TeamType.None;
             // Subscribed after the field is set to None, so the reset to neutral does not raise
-            // the handler; ResetPoint removes this subscription.
+            // the handler; ResetPoint removes this subscription and the trigger ones below.
             ControllingTeam.OnChange += OnControllingTeamChanged;
             _captureProgress.Value = 0f;
             _capturingTeam = TeamType.None;
@@ -278,14 +278,16 @@ namespace Game.Loop
 
             if (_triggerEvent != null)
             {
+                _triggerEvent.OnTriggerEnterEvent -= OnEnter;
+                _triggerEvent.OnTriggerExitEvent -= OnExit;
                 _triggerEvent.CleanupDestroyedObjects();
             }
 
-            // IsBlocked was set to false just above, so the neutral effects are shown without the
-            // block particles.
-            Observer_ChangePawColor(_defaultPawColor, TeamType.None, IsBlocked.Value);
-
             Observer_ResetParticles();
+
+            // IsBlocked was set to false just above, so the neutral effects are shown without the
+            // block particles; sent after the reset, which stops every effect.
+            Observer_ChangePawColor(_defaultPawColor, TeamType.None, IsBlocked.Value);
         }
 
         /// <summary>

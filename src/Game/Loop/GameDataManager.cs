@@ -58,7 +58,7 @@ Debug.Log($"Синяя команда: {teamCounts[TeamType.Blue]}, Красна
 
         [Client]
         [ServerRpc(RequireOwnership = false)]
-        private void Server_ModifyData(NetworkConnection connection, int index) => 
+        private void Server_ModifyData(int index, NetworkConnection connection = null) => 
             ModifyData(connection, index);
 
         public void AddPlayerData(NetworkConnection connection, GamePlayerData data, TeamType teamType)
@@ -247,7 +247,7 @@ Debug.Log($"Синяя команда: {teamCounts[TeamType.Blue]}, Красна
 
         [Client]
         [ServerRpc(RequireOwnership = false)]
-        public void RequestTeamChange(NetworkConnection connection, TeamType newTeamType)
+        public void RequestTeamChange(TeamType newTeamType, NetworkConnection connection = null)
         {
             ChangePlayerTeam(connection, newTeamType);
         }

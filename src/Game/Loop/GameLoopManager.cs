@@ -100,10 +100,9 @@ namespace Game.Loop
         [Server]
         public void HideVoteMap(MatchMapType winnerMap)
         {
-            // This throws if the current map and mode have no entry, since mapInfo is used without
-            // a null check.
+            // With no entry for the current map and mode, modesManager is null and only logged.
             var mapInfo = GetCurrentMapInfo();
-            var modesManager = mapInfo.Location.ModesManager;
+            var modesManager = mapInfo?.Location.ModesManager;
 
             if (modesManager != null)
                 modesManager.EndGame();
@@ -121,9 +120,9 @@ namespace Game.Loop
             OnMapChanged();
 
             // If the winning map has no entry for the current match type, mapInfoAfter is null and
-            // this throws.
+            // no preparation timer is started.
             var mapInfoAfter = GetCurrentMapInfo();
-            var modesManagerAfter = mapInfoAfter.Location.ModesManager;
+            var modesManagerAfter = mapInfoAfter?.Location.ModesManager;
 
             if (modesManagerAfter != null)
                 GameLoop_Timer.Instance.OnMapSwitch(modesManagerAfter.TimePrepare);
@@ -177,7 +176,7 @@ namespace Game.Loop
         public void OnRoundEnd()
         {
             var mapInfo = GetCurrentMapInfo();
-            var modesManager = mapInfo.Location.ModesManager;
+            var modesManager = mapInfo?.Location.ModesManager;
 
             if (modesManager != null)
             {
@@ -286,9 +285,10 @@ namespace Game.Loop
                             if (InterfaceManager.Instance != null)
                             {
                                 // GetCurrentMapInfo reads the SyncVars, not the arguments, so
-                                // during a half-applied change it can return null and throw here.
+                                // during a half-applied change it can return null; the wall then
+                                // opens on the change that completes the pair.
                                 var mapInfo = GetCurrentMapInfo();
-                                mapInfo.Location
+                                mapInfo?.Location
                                     .OpenBlockingWall(InterfaceManager.Instance.Character.Info.TeamType);
                             }
                         }

@@ -279,20 +279,20 @@ namespace Game.Loop
         public void UpdateKingOfTheHillStats(CaptureData captureData) => OnKingOfTheHillStatsChangeEvent?.Invoke(captureData);
 
         /// <summary>
-        /// ExcludeServer keeps a host from running these handlers twice; server-side logic already
-        /// ran in the timer callbacks.
+        /// Every client, a host's own included, raises these events; the timer callbacks on the
+        /// server run only the server-side logic and raise none of them.
         /// </summary>
-        [ObserversRpc(ExcludeServer = true)]
+        [ObserversRpc]
         private void Observer_OnTimerVoteStart() => OnVoteStartEvent?.Invoke();
 
-        [ObserversRpc(ExcludeServer = true)]
+        [ObserversRpc]
         private void Observer_OnTimerVoteEnd()
         {
             OnVoteEndEvent?.Invoke();
         }
         
         
-        [ObserversRpc(ExcludeServer = true)]
+        [ObserversRpc]
         private void Observer_InvokePrepareStart()
         {
             OnPrepareStartEvent?.Invoke();
@@ -301,21 +301,21 @@ namespace Game.Loop
             InterfaceManager.Instance.MainGame.TipsForMode.Show();
         }
         
-        [ObserversRpc(ExcludeServer = true)]
+        [ObserversRpc]
         public void Observer_InvokePrepareEnd()
         {
             OnPrepareEndEvent?.Invoke();
             InterfaceManager.Instance.MainGame.TipsForMode.Hide();
         }
 
-        [ObserversRpc(ExcludeServer = true)]
+        [ObserversRpc]
         public void Observer_InvokeMainStart()
         {
             OnMainStartEvent?.Invoke();
             PlaySoundOnGameStart();
         }
 
-        [ObserversRpc(ExcludeServer = true)]
+        [ObserversRpc]
         private void Observer_InvokeMainEnd() => OnMainEndEvent?.Invoke();
 
         [Client]

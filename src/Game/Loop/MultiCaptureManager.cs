@@ -99,7 +99,7 @@ namespace Game.Loop
                     case var _ when i >= blueTeamStartIndex && i < centerPointIndex:
                         point.ControllingTeam.Value = TeamType.Blue;
                         point.SetBlocked(true);
-                        point.SetCaptureSpeedMultiplier(1.5f);
+                        point.SetCaptureSpeedMultiplier(1.0f);
                         if (i == blueTeamStartIndex)
                             point.SetCaptureSpeedMultiplier(1.5f);
                         break;

@@ -132,7 +132,7 @@ namespace General.Interface
             // Если игрок уже был на команде и меняет на другую, отправляем запрос на сервер
             if (GameDataManager.Instance != null && currentTeam != TeamType.None)
             {
-                GameDataManager.Instance.RequestTeamChange(InstanceFinder.ClientManager.Connection, TeamType.Blue);
+                GameDataManager.Instance.RequestTeamChange(TeamType.Blue);
             }
         }
 
@@ -155,7 +155,7 @@ namespace General.Interface
             // Если игрок уже был на команде и меняет на другую, отправляем запрос на сервер
             if (GameDataManager.Instance != null && currentTeam != TeamType.None)
             {
-                GameDataManager.Instance.RequestTeamChange(InstanceFinder.ClientManager.Connection, TeamType.Red);
+                GameDataManager.Instance.RequestTeamChange(TeamType.Red);
             }
         }
         

@@ -240,14 +240,14 @@ namespace Online.Boot
             if (_pendingConnection != null)
             {
                 IsRespawnProcessing = true;
-                GameLoopManager.Instance.GetCurrentMapInfo().Location.OpenBlockingWall(teamType);
+                GameLoopManager.Instance.GetCurrentMapInfo()?.Location.OpenBlockingWall(teamType);
                 
                 if (InterfaceManager.Instance != null)
                 {
                     InterfaceManager.Instance.ScopeOverlay.Disable();
                 }
 
-                Server_SpawnPlayer(_pendingConnection, teamType, playerData, needWait: needWait, spawnDelay: spawnDelay);
+                Server_SpawnPlayer(teamType, playerData, needWait: needWait, spawnDelay: spawnDelay);
                                     
                 if (enemyObject != null)
                 {
@@ -287,7 +287,7 @@ namespace Online.Boot
 
         [Client]
         [ServerRpc(RequireOwnership = false)]
-        private void Server_SpawnPlayer(NetworkConnection conn, TeamType teamType, GamePlayerData playerData, bool needWait = false, float spawnDelay = 0)
+        private void Server_SpawnPlayer(TeamType teamType, GamePlayerData playerData, bool needWait = false, float spawnDelay = 0, NetworkConnection conn = null)
         {
             if (conn.IsValid() != true)
             {
@@ -337,7 +337,7 @@ namespace Online.Boot
                 if (needWait == true || needDespawnPreObject == true)
                 {
                     GameDataManager.Instance.Observer_OnPlayerDeath(conn, isDead: true);
-                    MstTimer.WaitForSeconds(delay, () => { Spawn(teamType, playerData, conn); });
+                    MstTimer.WaitForSeconds(delay, () => { if (conn.IsActive) Spawn(teamType, playerData, conn); });
                 }
             }
         }
