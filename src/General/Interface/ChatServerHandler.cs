@@ -2,6 +2,7 @@ using FishNet;
 using FishNet.Connection;
 using FishNet.Managing;
 using FishNet.Transporting;
+using Game.Loop;
 using UnityEngine;
 using YG;
 
@@ -23,7 +24,12 @@ namespace General.Interface
 
         private void OnChatBroadcastReceived(NetworkConnection conn, ChatBroadcast msg, Channel channel)
         {
-            if (string.IsNullOrWhiteSpace(msg.Message)) return;
+            // The sender's name and team are the server's own for this connection, not the
+            // message's.
+            GamePlayerData sender = GameDataManager.Instance.ConstainsConnection(conn);
+            if (string.IsNullOrWhiteSpace(msg.Message) || sender == null) return;
+            msg.Username = sender.Name;
+            msg.TeamType = GameDataManager.Instance._playerTeams[conn];
             
             InstanceFinder.ServerManager.Broadcast(msg);
         }
