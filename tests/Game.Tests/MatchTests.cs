@@ -151,6 +151,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APlayerJoiningDuringTheVoteGetsTheServersMapsAndTheServerDropsItsCardsAfterIt()
+        {
+            var s = Match(3);
+            On(s, 0, "EndMatch");
+            s.Run("wait 1\nclient 2\nclick _buttonStart\nwait 1\nclick _buttonJoin\nwait 3");
+            Assert.Equal(On(s, 0, "Vote"), On(s, 2, "Vote"));
+            s.Run("wait 20");
+            Assert.Equal("", On(s, 0, "Vote"));
+        }
+
+        [Fact]
         public void ATiedVoteGoesToOneOfTheTiedMapsAndNoVoteToOneOfTheOffered()
         {
             var s = Match(3);

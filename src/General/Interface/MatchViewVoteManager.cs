@@ -15,6 +15,13 @@ namespace General.Interface
         [AllowMutableSyncType]
         public SyncVar<bool> MapVoteState = new(false);
 
+        /// <summary>
+        /// The maps the server offers in the open vote, so a client that joins during it builds
+        /// the same cards.
+        /// </summary>
+        [AllowMutableSyncType]
+        public SyncVar<MatchMapType[]> VoteMaps = new(null);
+
         [SerializeField] private Canvas _canvas;
 
         private bool _localVote = false;
@@ -25,7 +32,7 @@ namespace General.Interface
             // from the synced state.
             if (!_localVote && MapVoteState.Value)
             {
-                Handle_ShowVoteMap(MapVoteState.Value);
+                Handle_ShowVoteMap(MapVoteState.Value, VoteMaps.Value);
 
                 if(InterfaceManager.Instance != null)
                 {
@@ -62,6 +69,7 @@ namespace General.Interface
                 .ToArray();
 
             var selectedTypes = selectedMaps.Select(map => map.Type).ToArray();
+            VoteMaps.Value = selectedTypes;
 
             // Clients get the exact map types the server picked, so every copy builds the same
             // cards.
@@ -86,6 +94,9 @@ namespace General.Interface
             // ticking.
             MapVoteState.Value = false;
                 Observer_ShowVoteMap(false);
+            // The observers call does not run on the server, so it drops its own cards here, as Show
+            // builds them.
+            Handle_ShowVoteMap(false);
         }
 
         [ObserversRpc]
