@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -61,6 +62,19 @@ namespace Game.Tests
             s.Run(Session.ToRoom + "\nclient 2\n" + Lobby);
             Assert.Contains("== InterfaceManager/ErrorPopup\n  Unknown error occurred", s.Run("click _buttonJoin\nscreen"));
             Assert.Contains("== InterfaceManager/ErrorPopup\n  Unknown error occurred", s.Run("wait 4\nclick _buttonJoin\nscreen"));
+        }
+
+        [Fact]
+        public void BackOnTheMenuADeniedJoinByHashShowsOnePopupAndTheNextCreatedRoomIsEntered()
+        {
+            var s = new Session();
+            s.Run("wait 0.1");
+            Menu(s, 0, "SetPassword", "secret");
+            s.Run(Session.ToRoom + "\nclient 2\n" + Session.ToRoom + "\n" + Session.Spawn + "\nkey P\nwait 0.1\nclick ButtonQuit\nwait 1\nclick _buttonStart\nwait 1");
+            int from = s.Log.Count;
+            Menu(s, 2, "JoinByHash");
+            Assert.Equal(1, Count(string.Join("\n", s.Log.Skip(from)), "ShowError"));
+            Assert.Contains("== InterfaceManager/ChoseTeam", s.Run("wait 4\n" + Session.ToRoom.Replace("click _buttonStart\nwait 1\n", "") + "\nscreen"));
         }
 
         [Fact]

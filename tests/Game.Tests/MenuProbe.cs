@@ -30,6 +30,8 @@ namespace Game.Tests
 
         public static void SetVersion(string version) => Build.Set(Menu, "<Version>k__BackingField", version);
         public static void SetPassword(string password) => Menu.CreateMatch.MatchInfo.Password = password;
+        /// <summary>Joins the master's first room by its hash, as the creator's own join finds its room.</summary>
+        public static void JoinByHash() => Mst.Client.Matchmaker.FindGames(games => Menu.FindAndAutoConnectToRoom(games, games[0].Properties.AsString(Mst.Args.Names.Hash, "")));
 
         public static void SetLastScore(int score) => YG.YG2.saves.PlayerLastScore = score;
         public static string Music() => System.Math.Round(Build.Get<AudioSource>(Object.FindObjectOfType<MusicConrtoller>(), "_audioSource").volume, 3).ToString(System.Globalization.CultureInfo.InvariantCulture);

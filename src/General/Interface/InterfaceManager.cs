@@ -96,18 +96,17 @@ namespace General.Interface
         {
             CursorHandler.Enable();
             
+            // A later copy destroys itself in Awake and must leave no handlers behind.
+            if (Instance != this)
+                return;
+            
             Subscribe();
             SceneManager.sceneLoaded += OnSceneLoaded;
         }
         
         private void OnDestroy()
         {
-            if (IsSubscribed)
-            {
-                // sceneLoaded is removed only while still subscribed, although OnEnable always
-                // adds it.
-                SceneManager.sceneLoaded -= OnSceneLoaded;
-            }
+            SceneManager.sceneLoaded -= OnSceneLoaded;
             
             Unsubscribe();
         }
@@ -125,11 +124,12 @@ namespace General.Interface
             Lobby.OnNeedStartLoadEvent += OnStartConnect;
             Start.OnConnectionStartEvent += OnStartConnect;
             
-            // Both searches run once, here. The wait only retries the null check for up to 4
-            // seconds, so an object created later is never found.
+            // Both searches are retried for up to 4 seconds, so an object created in that time is
+            // found; after that nothing is hooked up.
             MatchmakingBehaviour matchmaking = FindObjectOfType<MatchmakingBehaviour>();
-            MstTimer.WaitUntil(() => matchmaking != null, timer =>
+            MstTimer.WaitUntil(() => (matchmaking = FindObjectOfType<MatchmakingBehaviour>()) != null, timer =>
             {
+                if (!timer) return;
                 matchmaking.OnRoomStartedEvent.AddListener(OnRoomStarted);
                 matchmaking.OnRoomStartFailedEvent.AddListener(OnRoomStartFailed);
                 matchmaking.OnAccessDeniedEvent.RemoveListener(OnAccessDenied);
@@ -137,8 +137,9 @@ namespace General.Interface
             }, 4f);
             
             ClientToMasterConnector connector = FindObjectOfType<ClientToMasterConnector>();
-            MstTimer.WaitUntil(() => connector != null, timer =>
+            MstTimer.WaitUntil(() => (connector = FindObjectOfType<ClientToMasterConnector>()) != null, timer =>
             {
+                if (!timer) return;
                 connector.OnConnectedEvent.AddListener(OnConnectedToMaster);
                 connector.OnFailedConnectEvent.AddListener(OnFailedConnect);
             },4f);
@@ -277,11 +278,11 @@ namespace General.Interface
                 if (hashRoom != null)
                 {
                     Debug.LogWarning("Found created game: " + hashRoom.Name);
-                    MatchmakingBehaviour.Instance.StartMatch(hashRoom);
 
                     // Event handlers are dropped once a room is being joined; the access-denied
-                    // handler stays and re-adds them.
+                    // handler stays and re-adds them, also when access is denied at once.
                     Unsubscribe();
+                    MatchmakingBehaviour.Instance.StartMatch(hashRoom);
                 }
                 else
                 {
