@@ -28,8 +28,13 @@ namespace General.Interface
             _heroIndex = heroIndex;
             IsSelected = false;
 
-            // Init subscribes each time it is called, and OnDisable is the only place that
-            // unsubscribes; calling Init twice without a disable attaches the handlers twice.
+            // Subscribing drops the card's own handlers first, so calling Init again attaches them
+            // once.
+            Subscribe();
+        }
+
+        private void OnEnable()
+        {
             Subscribe();
         }
 
@@ -40,6 +45,7 @@ namespace General.Interface
 
         private void Subscribe()
         {
+            Unsubscribe();
             _hoverScaleEffect.OnPointerEnterEvent += OnPointerEnter;
             _hoverScaleEffect.OnPointerExitEvent += OnPointerExit;
             _button.onClick.AddListener(OnClick);

@@ -115,12 +115,11 @@ namespace General.Interface
         /// </summary>
         private void StartGame()
         {
-            // Mobile input is turned on before the spawner check, so it stays on even when the
-            // spawner is missing.
-            InterfaceManager.Instance.MobileInput.Enable();
             // Делегируем спавн на сервер
             if (Online.Boot.PlayerSpawnerOnline.Instance != null)
             {
+                // Mobile input is turned on only when a spawn is requested.
+                InterfaceManager.Instance.MobileInput.Enable();
                 try
                 {
                     GamePlayerData gamePlayerData = GeneratePlayerData();
@@ -226,6 +225,8 @@ namespace General.Interface
                 // when Setup runs, or the resting point drifts.
                 _endPositionTop = _top.anchoredPosition;
                 _canvasGroup.alpha = 0;
+                // The detail panel is hidden again, so the next first click fades it in.
+                _isAnimate = false;
             }
 
             public void Init()
@@ -236,8 +237,7 @@ namespace General.Interface
                     var heroConfigs = GeneralFunc.Instance.Hero.Configs;
                     
                     // Previews already exist, so they are reinitialised instead of created again;
-                    // this assumes the config count has not grown, and each pass adds another
-                    // click handler and registration.
+                    // this assumes the config count has not grown.
                     if (_heroes.Count != 0)
                     {
                         for (int i = 0; i < _heroes.Count; i++)
@@ -263,6 +263,7 @@ namespace General.Interface
             private void InitUi(HeroCollectorPreview collector, HeroConfig config, int heroIndex)
             {
                 collector.Init(config, heroIndex);
+                collector.OnClickEvent -= OnClickHero;
                 collector.OnClickEvent += OnClickHero;
                 _heroCollectorManager.RegisterHeroPreview(collector);
             }
@@ -287,8 +288,8 @@ namespace General.Interface
                 _imageWeaponView.ImageSecondary.sprite = heroConfig.WeaponConfig.Weapons[1].Sprite;
                 _imageWeaponView.ImageMelee.sprite = heroConfig.WeaponConfig.Weapons[2].Sprite;
                 
-                // The intro animation plays only on the first click after OnDisable resets the
-                // flag.
+                // The intro animation plays only on the first click after Setup or OnDisable
+                // resets the flag.
                 if (_isAnimate == false)
                 {
                     AnimateOnFirstView();

@@ -90,8 +90,9 @@ namespace General.Interface
 
             if (hitCount > 0)
             {
-                // Each hit can override the previous one; the last hit processed decides whether
-                // info is shown or hidden.
+                // Each hit can override the previous one; hits come unordered, so they are sorted
+                // farthest first and the nearest, processed last, decides whether info is shown.
+                System.Array.Sort(_hits, 0, hitCount, System.Collections.Generic.Comparer<RaycastHit>.Create((a, b) => b.distance.CompareTo(a.distance)));
                 for (int i = 0; i < hitCount; i++)
                 {
                     // Пропускаем попадания по собственному коллайдеру
