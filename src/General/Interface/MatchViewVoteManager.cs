@@ -138,9 +138,10 @@ namespace General.Interface
             {
                 MatchViewVoteCollector.Instance.Despawn();
              
-                // The cursor is released on every hide, server included, unlike show which is
-                // client-only.
-                CursorHandler.Disable();
+                // The cursor is locked again on a client only, as show frees it; a server has no
+                // interface.
+                if (IsClientInitialized)
+                    CursorHandler.Disable();
             }
         }
     }
