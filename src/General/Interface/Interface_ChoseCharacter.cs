@@ -160,12 +160,11 @@ namespace General.Interface
         /// </summary>
         public GamePlayerData GeneratePlayerData()
         {
-            GamePlayerData gamePlayerData = new GamePlayerData(
+            return new GamePlayerData(
                 InterfaceManager.Instance.Setting.GetNickname(),
                 Hero.CurrentHeroIndex,
                 InterfaceManager.Instance.PlayerRank.CurrentLevel
             );
-            return gamePlayerData;
         }
         
         /// <summary>
@@ -219,7 +218,7 @@ namespace General.Interface
             {
                 // Offsets are scaled to a 1920-wide reference: at 1280 wide the top bar starts 270
                 // × 0.667 = 180 units below its resting position.
-                float scaleFactor = (float)Screen.width / 1920f;
+                float scaleFactor = Screen.width / 1920f;
                 _startPositionTop = _top.anchoredPosition - new Vector2(0f, 270 * scaleFactor);
                 // The resting position is read on every enable, so the top bar must be at rest
                 // when Setup runs, or the resting point drifts.
@@ -250,10 +249,10 @@ namespace General.Interface
                     
                     for (int i = 0; i < heroConfigs.Count; i++)
                     {
-                        GameObject obj = UnityEngine.Object.Instantiate(_prefab, _parentSet);
-                        _heroes.Add(obj);
+                        GameObject heroObject = UnityEngine.Object.Instantiate(_prefab, _parentSet);
+                        _heroes.Add(heroObject);
                         
-                        HeroCollectorPreview collector =  obj.GetComponent<HeroCollectorPreview>();
+                        HeroCollectorPreview collector =  heroObject.GetComponent<HeroCollectorPreview>();
                         InitUi(collector, heroConfigs[i], i);
                         
                     }
