@@ -253,13 +253,13 @@ namespace General.Interface
             public void UpdateDamageIndicatorDirection()
             {
                 if (!_isShowingDamageIndicator || _damageIndicator == null) return;
-                Vector3 screenCenter = Camera.main.transform.forward;
+                Vector3 cameraForward = Camera.main.transform.forward;
                 // The hit direction is flattened onto the camera's horizontal plane, so pitch does
                 // not affect the marker. The negation and the +180 flip the signed yaw before it
                 // becomes the UI Z rotation.
                 Vector3 dir = Vector3.ProjectOnPlane(_lastDamageDirection, Camera.main.transform.up);
                 dir = -dir;
-                float angle = Vector3.SignedAngle(screenCenter, dir, Camera.main.transform.up);
+                float angle = Vector3.SignedAngle(cameraForward, dir, Camera.main.transform.up);
                 angle += 180f;
                 angle = -angle;
                 _damageIndicatorRect.rotation = Quaternion.Euler(0, 0, angle);
