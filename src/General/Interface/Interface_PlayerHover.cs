@@ -91,7 +91,7 @@ namespace General.Interface
             
             if (!_isVisible)
             {
-                ShowWithDelay();
+                ShowPanel();
             }
         }
         
@@ -99,14 +99,14 @@ namespace General.Interface
         {
             if (_isVisible)
             {
-                HideWithDelay();
+                HidePanel();
             }
         }
         
         /// <summary>
-        /// Despite the name there is no delay: the panel appears at once.
+        /// There is no delay: the panel appears at once.
         /// </summary>
-        private void ShowWithDelay()
+        private void ShowPanel()
         {
             // Показываем сразу без задержки
             if (_panel != null)
@@ -117,7 +117,7 @@ namespace General.Interface
             _isVisible = true;
         }
         
-        private void HideWithDelay()
+        private void HidePanel()
         {
             // Скрываем сразу без задержки
             if (_panel != null)
