@@ -173,9 +173,9 @@ namespace General.Interface
                 TeamType teamType = TeamType.None;
                 if (kvp.Key.FirstObject != null)
                 {
-                    if (kvp.Key.FirstObject.TryGetComponent(out Enemy _enemy))
+                    if (kvp.Key.FirstObject.TryGetComponent(out Enemy enemy))
                     {
-                        teamType = _enemy.GetTeam();
+                        teamType = enemy.GetTeam();
                     }
                 }
                 else
@@ -310,7 +310,7 @@ namespace General.Interface
         /// </summary>
         public void OnPlayerTeamChanged(NetworkConnection connection)
         {
-            var allPlayers = new List<PlayerInfoTabCollector>();
+            var myTeamPlayers = new List<PlayerInfoTabCollector>();
             var enemyPlayers = new List<PlayerInfoTabCollector>();
             
             PlayerInfoTabCollector currentPlayer = null;
@@ -321,7 +321,7 @@ namespace General.Interface
             {
                 if (_playersMyTeam[i].Connection != connection)
                 {
-                    allPlayers.Add(_playersMyTeam[i]);
+                    myTeamPlayers.Add(_playersMyTeam[i]);
                 }
                 else
                 {
@@ -353,9 +353,9 @@ namespace General.Interface
                 player.transform.localScale = Vector3.one;
             }
 
-            for (int i = 0; i < allPlayers.Count; i++)
+            for (int i = 0; i < myTeamPlayers.Count; i++)
             {
-                PlayerInfoTabCollector player = allPlayers[i];
+                PlayerInfoTabCollector player = myTeamPlayers[i];
                 _playersEnemyTeam.Add(player);
                 player.SetTeam(newTeamType);
                 player.transform.localScale = Vector3.one;
