@@ -57,10 +57,10 @@ namespace General.Interface
             IsSubscribed = true;
             // The connector is searched for in the scene; if none is present, no sign-in handler
             // is attached.
-            ClientToMasterConnector find = FindObjectOfType<ClientToMasterConnector>();
-            if (find != null)
+            ClientToMasterConnector connector = FindObjectOfType<ClientToMasterConnector>();
+            if (connector != null)
             {
-                find.OnConnectedEvent.AddListener(SignInAsGuest);
+                connector.OnConnectedEvent.AddListener(SignInAsGuest);
             }
         }
 
@@ -68,10 +68,10 @@ namespace General.Interface
         {
             if (!IsSubscribed) return;
             IsSubscribed = false;
-            ClientToMasterConnector find = FindObjectOfType<ClientToMasterConnector>();
-            if (find != null)
+            ClientToMasterConnector connector = FindObjectOfType<ClientToMasterConnector>();
+            if (connector != null)
             {
-                find.OnConnectedEvent.RemoveListener(SignInAsGuest);
+                connector.OnConnectedEvent.RemoveListener(SignInAsGuest);
             }
         }
 
