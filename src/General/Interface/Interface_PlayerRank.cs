@@ -269,9 +269,9 @@ namespace General.Interface
             return totalXP;
         }
 
-        private void AddXp(int s)
+        private void AddXp(int xp)
         {
-            AddExperience(s);
+            AddExperience(xp);
         }
 
         /// <summary>
