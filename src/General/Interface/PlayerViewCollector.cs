@@ -16,17 +16,17 @@ namespace General.Interface
         public int IndexCharacter { get; private set; }
         public TeamType TeamType { get; private set; }
 
-        public void Set(NetworkConnection connection, int indexCharacter, TeamType teamTypeEnemy)
+        public void Set(NetworkConnection connection, int indexCharacter, TeamType teamType)
         {
             Connection = connection;
             IndexCharacter = indexCharacter;
-            TeamType = teamTypeEnemy;
+            TeamType = teamType;
             
             Sprite spritePreview = null;
 
             // Only players on the local player's team reveal their hero; others show the enemy
             // icon.
-            if (teamTypeEnemy == InterfaceManager.Instance.Character.Info.TeamType)
+            if (teamType == InterfaceManager.Instance.Character.Info.TeamType)
             {
                 spritePreview = GeneralFunc.Instance.Hero.Configs[IndexCharacter].IconFullEnable;
             }
@@ -37,7 +37,7 @@ namespace General.Interface
 
             // The alive colour is restored on every Set, undoing any earlier ChangeColorPreview.
             _imagePreview.color = GeneralFunc.Instance.Const.ColorAlive;
-            _imageBackground.color = teamTypeEnemy == TeamType.Blue
+            _imageBackground.color = teamType == TeamType.Blue
                 ? GeneralFunc.Instance.Const.ColorBlueTeam
                 : GeneralFunc.Instance.Const.ColorRedTeam;
             _imagePreview.sprite = spritePreview;
