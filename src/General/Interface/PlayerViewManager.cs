@@ -322,8 +322,7 @@ namespace General.Interface
         /// </summary>
         public void ChangeIndexCharacter(NetworkConnection connection, int index)
         {
-            PlayerViewCollector player = null;
-            player = _playerMyTeam.FirstOrDefault(x => x.Connection == connection);
+            PlayerViewCollector player = _playerMyTeam.FirstOrDefault(x => x.Connection == connection);
             
             if (player != null)
             {
@@ -567,9 +566,8 @@ namespace General.Interface
                 {
                     _sliderCapture.gameObject.SetActive(true);
                     // The bar value is a fraction from 0 to 1. For example, a progress of 3 of a
-                    // maximum of 12 gives 0.25. The casts keep the division from being an integer
-                    // one.
-                    _sliderCapture.value = (float)data.CaptureProgress / (float)data.MaxTimeToCapture;
+                    // maximum of 12 gives 0.25.
+                    _sliderCapture.value = data.CaptureProgress / data.MaxTimeToCapture;
                 }
                 else
                 {
