@@ -150,7 +150,7 @@ namespace General.Interface
             //–пример выбора из массива 
             var pool = selectedMaps != null && selectedMaps.Length > 0
     ? matchTypes.Where(map => selectedMaps.Contains(map.Type)).ToArray()
-    : matchTypes.Where(map => map.Modes.Any(mode => mode.MatchTypeInfo == currentMatchType)).Take(3).ToArray();
+    : matchTypes.Where(map => map.Modes.Any(mode => mode.MatchTypeInfo == currentMatchType)).Take(MAX_MAP_TO_VOTE).ToArray();
 
             foreach (var map in pool)
             {
