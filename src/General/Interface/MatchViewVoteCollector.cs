@@ -147,7 +147,7 @@ namespace General.Interface
             SetButtonsInteractable(true);
             _hasVoted = false;
 
-            //–пример выбора из массива 
+            //Пример выбора из массива 
             var pool = selectedMaps != null && selectedMaps.Length > 0
     ? matchTypes.Where(map => selectedMaps.Contains(map.Type)).ToArray()
     : matchTypes.Where(map => map.Modes.Any(mode => mode.MatchTypeInfo == currentMatchType)).Take(MAX_MAP_TO_VOTE).ToArray();
@@ -235,7 +235,7 @@ namespace General.Interface
                 return maps.Count > 0 ? maps[UnityEngine.Random.Range(0, maps.Count)].Type : MatchMapType.None;
             }
 
-            // —читаем голоса
+            // Считаем голоса
             int maxVotes = _voteCount.Values.Max();
             // Example: counts {A:2, B:2, C:1} give max 2 and candidates A and B, each picked with
             // equal chance.
@@ -350,13 +350,13 @@ namespace General.Interface
             // cannot win.
             if (!IsOfferedMap(matchMapType)) return;
 
-            // ”дал€ем старый голос если был
+            // Удаляем старый голос если был
             if (_playerVotes.TryGetValue(connection, out var oldVote))
             {
                 RemoveVoteFromCount(oldVote);
             }
 
-            // ƒобавл€ем новый
+            // Добавляем новый
             _voteCount[matchMapType] = _voteCount.GetValueOrDefault(matchMapType, 0) + 1;
             _playerVotes[connection] = matchMapType;
         }
