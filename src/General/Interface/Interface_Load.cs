@@ -22,7 +22,7 @@ namespace General.Interface
 
         private Coroutine _animationCoroutine;
         private Coroutine _dotsCoroutine;
-        private Coroutine _coroutine;
+        private Coroutine _timeoutCoroutine;
         private string _baseLoadingText;
 
         private IEnumerator Wait(float time, System.Action action)
@@ -49,7 +49,7 @@ namespace General.Interface
             // ??= keeps one 30 second timeout per showing; calling Enable again while visible does
             // not restart or stack the timer. Disable clears it so the next Enable starts a fresh
             // one.
-            _coroutine ??= StartCoroutine(Wait(30, () => { Disable(); }));
+            _timeoutCoroutine ??= StartCoroutine(Wait(30, () => { Disable(); }));
         }
         public override void Disable()
         {
@@ -57,10 +57,10 @@ namespace General.Interface
             StopFrameAnimation();
             StopDotsAnimation();
 
-            if (_coroutine != null)
+            if (_timeoutCoroutine != null)
             {
-                StopCoroutine(_coroutine);
-                _coroutine = null;
+                StopCoroutine(_timeoutCoroutine);
+                _timeoutCoroutine = null;
             }
         }
         private void StartFrameAnimation()
