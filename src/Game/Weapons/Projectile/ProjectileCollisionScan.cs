@@ -20,12 +20,6 @@ namespace Game.Weapons.Projectile
 
             if (InstanceFinder.IsServerStarted)
             {
-                var netoBeh = enemy as NetworkBehaviour;
-                NetworkObject neto = null;
-                if (netoBeh != null)
-                {
-                    neto = netoBeh.NetworkObject;
-                }
                 DamageData data = new DamageData(_damage, _enemy.GetNetworkObject());
 
                 enemy.ApplyDamage(data);

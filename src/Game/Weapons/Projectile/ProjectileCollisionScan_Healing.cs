@@ -50,12 +50,6 @@ namespace Game.Weapons.Projectile
             {
                 if (anotherTeam)
                 {
-                    var netoBeh = enemy as NetworkBehaviour;
-                    NetworkObject neto = null;
-                    if (netoBeh != null)
-                    {
-                        neto = netoBeh.NetworkObject;
-                    }
                     DamageData data = new DamageData(_damage, _enemy.GetNetworkObject(), false);
 
                     enemy.ApplyDamage(data);
