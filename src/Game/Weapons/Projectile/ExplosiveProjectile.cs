@@ -154,9 +154,7 @@ namespace Game.Weapons.Projectile
             float damageMultiplier = Mathf.Lerp(1f, _minDamageMultiplier, normalizedDistance);
 
             // Apply the multiplier to base damage
-            int actualDamage = Mathf.RoundToInt(_damage * damageMultiplier);
-
-            return actualDamage;
+            return Mathf.RoundToInt(_damage * damageMultiplier);
         }
 
 

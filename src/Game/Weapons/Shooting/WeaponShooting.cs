@@ -128,9 +128,7 @@ namespace Game.Weapons.Shooting
         }
         public override bool CanAttack()
         {
-            var result = !IsReloading && CurrentClip > 0 && Time.time >= _nextFireTime && _canAttack && _canUseWeapon;
-
-            return result;
+            return !IsReloading && CurrentClip > 0 && Time.time >= _nextFireTime && _canAttack && _canUseWeapon;
         }
 
         public bool CanReload()

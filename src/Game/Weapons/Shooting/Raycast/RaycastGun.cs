@@ -255,14 +255,12 @@ namespace Game.Weapons.Shooting.Raycast
 
         private Vector3 CalculateSpread()
         {
-            var spreadDir = new Vector3
+            return new Vector3
             {
                 x = Random.Range(-_spreadFactor, _spreadFactor),
                 y = Random.Range(-_spreadFactor, _spreadFactor),
                 z = Random.Range(-_spreadFactor, _spreadFactor)
             };
-
-            return spreadDir;
         }
     }
 }

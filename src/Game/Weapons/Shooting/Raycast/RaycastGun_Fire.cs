@@ -86,12 +86,10 @@ namespace Game.Weapons.Shooting.Raycast
                 _canAttack = true;
             }
 
-            bool result = !IsReloading
+            return !IsReloading
             && Time.time >= _nextFireTime
             && _canAttack
             && _canUseWeapon;
-
-            return result;
         }
     }
 }

@@ -42,9 +42,7 @@ namespace Game.Weapons.Shooting.Raycast
                 _canAttack = true;
             }
 
-            var result = !IsReloading && Time.time >= _nextFireTime && _canAttack && _canUseWeapon;
-
-            return result;
+            return !IsReloading && Time.time >= _nextFireTime && _canAttack && _canUseWeapon;
         }
     }
 }
