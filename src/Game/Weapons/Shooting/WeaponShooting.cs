@@ -100,13 +100,13 @@ namespace Game.Weapons.Shooting
 
                 OnSpawnMuzzleParticle();
                 
-                var damageValues = Random.Range(_damage.x, _damage.y + 1); // the integer Range leaves out its top value
+                var damage = Random.Range(_damage.x, _damage.y + 1); // the integer Range leaves out its top value
 
-                var damageValue = damageValues / _shotCount;
+                var damagePerShot = damage / _shotCount;
 
                 for (var index = 0; index < _shotCount; index++)
                 {
-                    Attack(damageValue);
+                    Attack(damagePerShot);
                 }
 
                 UseAmmo();
@@ -150,7 +150,7 @@ namespace Game.Weapons.Shooting
 
         protected virtual void UseAmmo()
         {
-            CurrentClip = Mathf.Clamp(CurrentClip - _ammoPerShot, 0, _clipSize);;
+            CurrentClip = Mathf.Clamp(CurrentClip - _ammoPerShot, 0, _clipSize);
             UpdateAmmoUi();
         }
 
