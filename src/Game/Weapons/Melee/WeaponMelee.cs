@@ -74,7 +74,7 @@ namespace Game.Weapons.Melee
 
             _overlapSettings.Attack(null, enemy =>
             {
-                if (enemy.transform.root.TryGetComponent(out Game.Enemy.Enemy enemyV3))
+                if (enemy.transform.root.TryGetComponent(out Game.Enemy.Enemy enemyComponent))
                 {
                     DamageData data = new DamageData();
                     NetworkObject neto = gameObject.transform.root.GetComponent<NetworkObject>();
@@ -91,7 +91,7 @@ namespace Game.Weapons.Melee
 
                     data.Damage = damage;
 
-                    enemyV3.ApplyDamage(data);
+                    enemyComponent.ApplyDamage(data);
 
                     Target_SpawnNumber(neto.Owner, enemy.position, damage);
                 }
