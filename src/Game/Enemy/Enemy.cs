@@ -257,9 +257,9 @@ namespace Game.Enemy
                 maxHealth = GetMaxHealthWithExtraHeal();
             }
             
-            int maxVal = Mathf.Clamp(val, 0, maxHealth);
-            CurrentHealth.Value = maxVal;
-            Observer_OnHealthChange(maxVal);
+            int newHealth = Mathf.Clamp(val, 0, maxHealth);
+            CurrentHealth.Value = newHealth;
+            Observer_OnHealthChange(newHealth);
         }
         
         [ServerRpc]
@@ -273,9 +273,9 @@ namespace Game.Enemy
                 maxHealth = GetMaxHealthWithExtraHeal();
             }
             
-            int maxVal = Mathf.Clamp(val, 0, maxHealth);
-            CurrentHealth.Value = maxVal;
-            Observer_OnHealthChange(maxVal);
+            int newHealth = Mathf.Clamp(val, 0, maxHealth);
+            CurrentHealth.Value = newHealth;
+            Observer_OnHealthChange(newHealth);
         }
 
         [ObserversRpc(RunLocally = true, ExcludeServer = true)]
@@ -468,9 +468,7 @@ namespace Game.Enemy
             }
                     
             var heroConfig = GeneralFunc.Instance.Hero.Configs[player.IndexCharacter];
-            var currentMaxHealth = heroConfig.MaxHealthWithExtraHeal;
-
-            return currentMaxHealth;
+            return heroConfig.MaxHealthWithExtraHeal;
         }
         
         public TeamType GetTeam()
