@@ -65,8 +65,7 @@ namespace Game.Items
             {
                 // Adds the full maximum rather than the missing amount; this relies on AddHealth
                 // handling anything above the cap.
-                int amount = maxHealth;
-                enemy.AddHealth(amount, false);
+                enemy.AddHealth(maxHealth, false);
             }
 
             //Ammo
