@@ -648,13 +648,13 @@ namespace Game.Enemy
                 return;
             }
 
-            GameObject obj = Instantiate(weapon, _parentSetWeapon.transform);
-            NetworkObject nob = obj.GetComponent<NetworkObject>();
+            GameObject weaponObject = Instantiate(weapon, _parentSetWeapon.transform);
+            NetworkObject nob = weaponObject.GetComponent<NetworkObject>();
             if (nob != null)
             {
                 nob.SetParent(_parentSetWeapon);
 
-                Spawn(obj, conn);
+                Spawn(weaponObject, conn);
 
                 nob.transform.SetLocalPositionAndRotation(offsetPosition, Quaternion.Euler(offsetRotation));
 
