@@ -368,12 +368,6 @@ namespace Game.Enemy
         [Client]
         private void SetCrosshair(Weapon weapon, int index)
         {
-            if (base.GetIsNetworked() && !base.IsClientInitialized)
-            {
-                base.NetworkManager.LogWarning($"Cannot complete action because client is not active. This may also occur if the object is not yet initialized, has deinitialized, or if it does not contain a NetworkObject component.");
-                return;
-            }
-
             if (weapon != null)
             {
                 Sprite crosshair = null;
@@ -895,13 +889,6 @@ namespace Game.Enemy
         [Server]
         public void OnlyServer_AddAmmo(NetworkConnection conn, int ammoPersent)
         {
-
-            if (base.GetIsNetworked() && !base.IsServerInitialized)
-            {
-                base.NetworkManager.LogWarning($"Cannot complete action because server is not active. This may also occur if the object is not yet initialized, has deinitialized, or if it does not contain a NetworkObject component.");
-                return;
-            }
-
             // The server's copy of each weapon, which its reloads count from, takes the ammo too
             foreach (WeaponShooting weaponShooting in transform.root.GetComponentsInChildren<WeaponShooting>(true))
             {
