@@ -93,13 +93,13 @@ namespace Game.Enemy
                 return;
             }
             
-            var ownedNetworkObject = GetComponent<NetworkObject>().Owner;
-            if (ownedNetworkObject == null)
+            var ownerConnection = GetComponent<NetworkObject>().Owner;
+            if (ownerConnection == null)
             {
                 return;
             }
 
-            var player = GameDataManager.Instance.ConstainsConnection(ownedNetworkObject);
+            var player = GameDataManager.Instance.ConstainsConnection(ownerConnection);
             if (player == null)
             {
                 return;
@@ -455,13 +455,13 @@ namespace Game.Enemy
         
         public int GetMaxHealthWithExtraHeal()
         {
-            var ownedNetworkObject = GetComponent<NetworkObject>().Owner;
-            if (ownedNetworkObject == null)
+            var ownerConnection = GetComponent<NetworkObject>().Owner;
+            if (ownerConnection == null)
             {
                 return _maxHealth.Value;
             }
                     
-            var player = GameDataManager.Instance.ConstainsConnection(ownedNetworkObject);
+            var player = GameDataManager.Instance.ConstainsConnection(ownerConnection);
             if (player == null)
             {
                 return _maxHealth.Value;
