@@ -93,13 +93,13 @@ namespace Game.Enemy
                 return;
             }
             
-            var ownedNetworkObject = GetComponent<NetworkObject>().Owner;
-            if (ownedNetworkObject == null)
+            var ownerConnection = GetComponent<NetworkObject>().Owner;
+            if (ownerConnection == null)
             {
                 return;
             }
 
-            var player = GameDataManager.Instance.ConstainsConnection(ownedNetworkObject);
+            var player = GameDataManager.Instance.ConstainsConnection(ownerConnection);
             if (player == null)
             {
                 return;
@@ -257,9 +257,9 @@ namespace Game.Enemy
                 maxHealth = GetMaxHealthWithExtraHeal();
             }
             
-            int maxVal = Mathf.Clamp(val, 0, maxHealth);
-            CurrentHealth.Value = maxVal;
-            Observer_OnHealthChange(maxVal);
+            int newHealth = Mathf.Clamp(val, 0, maxHealth);
+            CurrentHealth.Value = newHealth;
+            Observer_OnHealthChange(newHealth);
         }
         
         [ServerRpc]
@@ -273,9 +273,9 @@ namespace Game.Enemy
                 maxHealth = GetMaxHealthWithExtraHeal();
             }
             
-            int maxVal = Mathf.Clamp(val, 0, maxHealth);
-            CurrentHealth.Value = maxVal;
-            Observer_OnHealthChange(maxVal);
+            int newHealth = Mathf.Clamp(val, 0, maxHealth);
+            CurrentHealth.Value = newHealth;
+            Observer_OnHealthChange(newHealth);
         }
 
         [ObserversRpc(RunLocally = true, ExcludeServer = true)]
@@ -455,22 +455,20 @@ namespace Game.Enemy
         
         public int GetMaxHealthWithExtraHeal()
         {
-            var ownedNetworkObject = GetComponent<NetworkObject>().Owner;
-            if (ownedNetworkObject == null)
+            var ownerConnection = GetComponent<NetworkObject>().Owner;
+            if (ownerConnection == null)
             {
                 return _maxHealth.Value;
             }
                     
-            var player = GameDataManager.Instance.ConstainsConnection(ownedNetworkObject);
+            var player = GameDataManager.Instance.ConstainsConnection(ownerConnection);
             if (player == null)
             {
                 return _maxHealth.Value;
             }
                     
             var heroConfig = GeneralFunc.Instance.Hero.Configs[player.IndexCharacter];
-            var currentMaxHealth = heroConfig.MaxHealthWithExtraHeal;
-
-            return currentMaxHealth;
+            return heroConfig.MaxHealthWithExtraHeal;
         }
         
         public TeamType GetTeam()
