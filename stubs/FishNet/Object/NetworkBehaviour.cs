@@ -42,7 +42,6 @@ namespace FishNet.Object
         public NetworkConnection Owner => NetworkObject ? NetworkObject.Owner : NetworkConnection.Invalid;
         public int OwnerId => Owner.ClientId;
         public NetworkConnection LocalConnection => NetworkManager.ClientManager.Connection;
-        public bool GetIsNetworked() => NetworkObject;
 
         public virtual void OnStartNetwork() { }
         public virtual void OnStopNetwork() { }
