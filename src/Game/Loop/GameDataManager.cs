@@ -98,7 +98,6 @@ Debug.Log($"Синяя команда: {teamCounts[TeamType.Blue]}, Красна
         private void Observer_OnPlayerAdded(NetworkConnection connection, GamePlayerData data, TeamType teamType)
         {
             var interfaceManager = InterfaceManager.Instance;
-            var interfaceManager2 = InterfaceManager.Instance;
 
             // A client with no team yet gets every player from Observer_SendExistingPlayerToNewPlayer once it spawns
             if (interfaceManager != null && interfaceManager.Character.Info.TeamType == TeamType.None)
@@ -115,9 +114,9 @@ Debug.Log($"Синяя команда: {teamCounts[TeamType.Blue]}, Красна
                 Debug.LogError("InterfaceManager.Instance равен null!");
             }
 
-            if (interfaceManager2 != null)
+            if (interfaceManager != null)
             {
-                interfaceManager2.PlayerList.SpawnPlayerInfoTab(connection, data, teamType);
+                interfaceManager.PlayerList.SpawnPlayerInfoTab(connection, data, teamType);
             }
             else
             {
@@ -163,10 +162,9 @@ Debug.Log($"Синяя команда: {teamCounts[TeamType.Blue]}, Красна
                 interfaceManager.PlayerView.SpawnPlayerView(existingPlayerConnection, data.IndexCharacter, teamType);
             }
 
-            var interfaceManager2 = InterfaceManager.Instance;
-            if (interfaceManager2 != null)
+            if (interfaceManager != null)
             {
-                interfaceManager2.PlayerList.SpawnPlayerInfoTab(existingPlayerConnection, data, teamType);
+                interfaceManager.PlayerList.SpawnPlayerInfoTab(existingPlayerConnection, data, teamType);
             }
         }
 
