@@ -311,10 +311,8 @@ namespace Game.Loop
         {
             // A map counts only if it also lists the current match type, so a valid map paired
             // with an unsupported mode gives null.
-            var mapList = _mapList.FirstOrDefault(m => m.Type == _mapType.Value &&
-                                                       m.Modes.Any(mode => mode.MatchTypeInfo == _matchType.Value));
-
-            return mapList ?? null;
+            return _mapList.FirstOrDefault(m => m.Type == _mapType.Value &&
+                                                m.Modes.Any(mode => mode.MatchTypeInfo == _matchType.Value));
         }
 
         public MapInfo GetCurrentMapInfo()
