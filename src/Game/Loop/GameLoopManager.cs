@@ -358,19 +358,19 @@ namespace Game.Loop
 
         public void OpenDoor()
         {
-            var mapList = GetCurrentMapInfo();
-            if (mapList != null)
+            var mapInfo = GetCurrentMapInfo();
+            if (mapInfo != null)
             {
-                mapList.Location.OpenDoor();
+                mapInfo.Location.OpenDoor();
             }
         }
 
         public void CloseDoor()
         {
-            var mapList = GetCurrentMapInfo();
-            if (mapList != null)
+            var mapInfo = GetCurrentMapInfo();
+            if (mapInfo != null)
             {
-                mapList.Location.CloseDoor();
+                mapInfo.Location.CloseDoor();
             }
         }
 
