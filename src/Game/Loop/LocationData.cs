@@ -65,8 +65,7 @@ namespace Game.Loop
                     _spawnPoints = group.Select(sp => sp.transform).ToArray()
                 });
 
-            LocationSpawnPoint[] withLocationData = groupedSpawnPoints.ToArray();
-            _locationSpawnPoints = withLocationData;
+            _locationSpawnPoints = groupedSpawnPoints.ToArray();
 
         }
 
@@ -74,15 +73,14 @@ namespace Game.Loop
         {
             var blockingWalls = GetComponentsInChildren<BlockingWall>();
             // Groups child BlockingWall objects by team, one BlockingWallData per team present.
-            var groupedSpawnPoints = blockingWalls
-                .GroupBy(sp => sp.TeamType)
+            var groupedBlockingWalls = blockingWalls
+                .GroupBy(wall => wall.TeamType)
                 .Select(group => new BlockingWallData
                 {
                     _teamType = group.Key,
-                    _blockingWalls = group.Select(sp => sp.gameObject).ToArray()
+                    _blockingWalls = group.Select(wall => wall.gameObject).ToArray()
                 });
-            BlockingWallData[] withLocationData = groupedSpawnPoints.ToArray();
-            _blockingWalls = withLocationData;
+            _blockingWalls = groupedBlockingWalls.ToArray();
         }
 
         private void FindAll()
