@@ -74,13 +74,13 @@ namespace Game.Loop
         /// <summary>
         /// From Options extract the preferred mode
         /// </summary>
-        public string GetEnum<T>(string names, string defaultValue = "None") where T : struct, System.Enum
+        public string GetEnum<T>(string key, string defaultValue = "None") where T : struct, System.Enum
         {
             if (_roomController != null)
             {
                 // defaultValue must be a name in T, or Enum.Parse throws. Without a controller,
                 // the method returns the string unparsed.
-                return _roomController.Options.CustomOptions.AsEnum(names, (T)System.Enum.Parse(typeof(T), defaultValue)).ToString();
+                return _roomController.Options.CustomOptions.AsEnum(key, (T)System.Enum.Parse(typeof(T), defaultValue)).ToString();
             }
             return defaultValue;
         }
