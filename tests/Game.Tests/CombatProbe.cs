@@ -21,7 +21,7 @@ namespace Game.Tests
 
         public static int Burning(string who) => Find(who).GetComponent<EffectHandler>().EffectsList.Count;
 
-        public static int Score(string who) => GameDataManager.Instance.ConstainsConnection(Find(who).Owner).Score;
+        public static int Score(string who) => GameDataManager.Instance.GetPlayerData(Find(who).Owner).Score;
 
         public static string Position(string who) => Find(who).transform.position.ToString();
 

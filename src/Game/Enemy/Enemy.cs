@@ -99,7 +99,7 @@ namespace Game.Enemy
                 return;
             }
 
-            var player = GameDataManager.Instance.ConstainsConnection(ownedNetworkObject);
+            var player = GameDataManager.Instance.GetPlayerData(ownedNetworkObject);
             if (player == null)
             {
                 return;
@@ -461,7 +461,7 @@ namespace Game.Enemy
                 return _maxHealth.Value;
             }
                     
-            var player = GameDataManager.Instance.ConstainsConnection(ownedNetworkObject);
+            var player = GameDataManager.Instance.GetPlayerData(ownedNetworkObject);
             if (player == null)
             {
                 return _maxHealth.Value;

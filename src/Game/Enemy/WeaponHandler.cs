@@ -625,7 +625,7 @@ namespace Game.Enemy
         [ServerRpc]
         private void Server_SpawnWeapon(int index, NetworkConnection conn = null)
         {
-            WeaponGroupConfig.WeaponList weaponList = GeneralFunc.Instance.Hero.Configs[GameDataManager.Instance.ConstainsConnection(conn).IndexCharacter].WeaponConfig.Weapons[index];
+            WeaponGroupConfig.WeaponList weaponList = GeneralFunc.Instance.Hero.Configs[GameDataManager.Instance.GetPlayerData(conn).IndexCharacter].WeaponConfig.Weapons[index];
             GameObject weapon = weaponList.Weapon.gameObject;
             Vector3 offsetPosition = weaponList.OffsetPosition;
             Vector3 offsetRotation = weaponList.OffsetRotation;

@@ -91,7 +91,7 @@ Debug.Log($"Синяя команда: {teamCounts[TeamType.Blue]}, Красна
             SendExistingPlayersToNewPlayer(connection);
         }
 
-        public GamePlayerData ConstainsConnection(NetworkConnection connection) => 
+        public GamePlayerData GetPlayerData(NetworkConnection connection) => 
             _playerData.FirstOrDefault(x => x.Key == connection).Value;
         
         [ObserversRpc(ExcludeServer = true)]

@@ -26,7 +26,7 @@ namespace General.Interface
         {
             // The sender's name and team are the server's own for this connection, not the
             // message's.
-            GamePlayerData sender = GameDataManager.Instance.ConstainsConnection(conn);
+            GamePlayerData sender = GameDataManager.Instance.GetPlayerData(conn);
             if (string.IsNullOrWhiteSpace(msg.Message) || sender == null) return;
             msg.Username = sender.Name;
             msg.TeamType = GameDataManager.Instance._playerTeams[conn];

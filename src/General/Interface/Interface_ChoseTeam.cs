@@ -164,7 +164,7 @@ namespace General.Interface
         /// hero screen as the first one did.
         /// </summary>
         private static bool IsInPlay() => GameDataManager.Instance != null
-            && GameDataManager.Instance.ConstainsConnection(InstanceFinder.ClientManager.Connection) != null;
+            && GameDataManager.Instance.GetPlayerData(InstanceFinder.ClientManager.Connection) != null;
 
         /// <summary>
         /// Opens the hero screen, whose OnEnable resets TeamType to None right after it was set

@@ -366,7 +366,7 @@ namespace Online.Boot
 
             if (playerData != null)
             {
-                GamePlayerData curPlayerData = GameDataManager.Instance.ConstainsConnection(conn);
+                GamePlayerData curPlayerData = GameDataManager.Instance.GetPlayerData(conn);
                 if (curPlayerData == null)
                 {
                     GameDataManager.Instance.AddPlayerData(conn, playerData, teamType);
