@@ -99,7 +99,7 @@ namespace Game.Enemy
                 return;
             }
 
-            var player = GameDataManager.Instance.ConstainsConnection(ownerConnection);
+            var player = GameDataManager.Instance.GetPlayerData(ownerConnection);
             if (player == null)
             {
                 return;
@@ -461,7 +461,7 @@ namespace Game.Enemy
                 return _maxHealth.Value;
             }
                     
-            var player = GameDataManager.Instance.ConstainsConnection(ownerConnection);
+            var player = GameDataManager.Instance.GetPlayerData(ownerConnection);
             if (player == null)
             {
                 return _maxHealth.Value;
