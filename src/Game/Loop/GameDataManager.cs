@@ -139,7 +139,7 @@ Debug.Log($"Синяя команда: {teamCounts[TeamType.Blue]}, Красна
         }
 
         [Server]
-        private TeamType GetPlayerTeam(NetworkConnection connection)
+        public TeamType GetPlayerTeam(NetworkConnection connection)
         {
             if (_playerTeams.TryGetValue(connection, out var teamType))
             {

@@ -29,7 +29,7 @@ namespace General.Interface
             GamePlayerData sender = GameDataManager.Instance.GetPlayerData(conn);
             if (string.IsNullOrWhiteSpace(msg.Message) || sender == null) return;
             msg.Username = sender.Name;
-            msg.TeamType = GameDataManager.Instance._playerTeams[conn];
+            msg.TeamType = GameDataManager.Instance.GetPlayerTeam(conn);
             
             InstanceFinder.ServerManager.Broadcast(msg);
         }
