@@ -103,9 +103,6 @@ namespace General.Interface
             }
         }
         
-        /// <summary>
-        /// There is no delay: the panel appears at once.
-        /// </summary>
         private void ShowPanel()
         {
             // Показываем сразу без задержки
